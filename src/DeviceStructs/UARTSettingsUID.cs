@@ -1,0 +1,18 @@
+namespace CommonMxCommunication.DeviceStructs
+{
+    /// <summary>
+    /// Идентификаторы параметров конфигурирования настроек UART
+    /// </summary>
+    internal static class UARTSettingsUID
+    {
+        /// <summary>
+        /// UART parameter identifiers. The values must match the device, and the numbering is not
+        /// contiguous.
+        /// </summary>
+        public const int DeviceId = 3591;
+        public const int BitRate = 111;
+        public const int DataBits = 2746;
+        public const int Parity = 2748;
+        public const int StopBits = 2747;
+    }
+}

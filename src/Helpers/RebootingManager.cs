@@ -1,0 +1,8 @@
+using Configurer.CommonObjects.Interfaces;
+
+namespace CommonMxCommunication.Helpers
+{
+    public partial class RebootingManager : IRebootingManager
+    {
+    }
+}

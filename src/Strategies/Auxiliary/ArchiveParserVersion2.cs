@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using CommonMxCommunication.Converters;
+using CommonMxCommunication.Interfaces.Auxiliary;
+
+namespace CommonMxCommunication.Strategies.Auxiliary
+{
+	/// <summary>
+	/// Чтение файла архива
+	/// </summary>
+	public class ArchiveParserVersion2 : IArchiveParser
+	{
+		private const byte EndOfLine = 0x0D;
+		private const byte EndOfFields = 0x0A;
+		private const byte Delimiter = 0x3B;
+		private const int TimeLength = 4;
+		private const int EndOfStream = -1;
+
+		private readonly Encoding _encoding;
+		private readonly DateTimeConveter _timeConverter;
+		public ArchiveParserVersion2()
+		{
+			_timeConverter = new DateTimeConveter(TimeLength);
+			_encoding = Encoding.GetEncoding(1251);
+		}
+
+		/// <summary>
+		///     Читает поля записи адреса
+		/// </summary>
+		/// <param name="stream"></param>
+		/// <returns></returns>
+		public object[] ReadFields(Stream stream)
+		{
+			var resultArray = new List<object>();
+
+			var timeBytes = new byte[TimeLength];
+			// The record starts with a 4-byte time, then one separator byte that is skipped.
+			stream.Read(timeBytes, 0, TimeLength);
+			var time = _timeConverter.Convert(timeBytes, false);
+			resultArray.Add(time);
+
+			stream.Seek(1, SeekOrigin.Current);
+
+			// IsEndOfClause reads one or two bytes, so the loop body steps back 2 to the field
+			// start. A field must therefore be at least 2 bytes, or the step back misplaces the
+			// position.
+			while (!IsEndOfClause(stream))
+			{
+				stream.Position = stream.Position - 2;
+
+				var lastDelimiterPos = stream.Position;
+				int fieldByte;
+
+				do
+				{
+					fieldByte = stream.ReadByte();
+					if (fieldByte == EndOfStream)
+						throw new System.ArgumentException(
+							$"Unexpected end of stream, expected Delimiter(0x3B) or EndOfFields(0x0A), last delimiter position: {lastDelimiterPos}, current position: {stream.Position}");
+				} while (fieldByte != Delimiter && fieldByte != EndOfFields && fieldByte != EndOfLine);
+
+				// Step back off the terminator so the field length excludes it.
+				stream.Position--;
+				var fieldLenght = stream.Position - lastDelimiterPos;
+
+				if (fieldLenght <= 0)
+					throw new System.ArgumentException("ArchiveVladParserVersion1.ReadFields fieldLength = 0");
+
+				var fieldByteArray = new byte[fieldLenght];
+				stream.Seek(lastDelimiterPos, SeekOrigin.Begin);
+				stream.Read(fieldByteArray, 0, (int) fieldLenght);
+
+				// Skip the delimiter that ends this field.
+				stream.Seek(1, SeekOrigin.Current);
+				var fieldValue = _encoding.GetString(fieldByteArray);
+
+				resultArray.Add(fieldValue);
+			}
+
+			return resultArray.ToArray();
+		}
+
+		/// <summary>
+		///     Проверяет конец данных
+		/// </summary>
+		/// <param name="stream"></param>
+		/// <returns></returns>
+		public bool IsEndOfData(Stream stream)
+		{
+			return stream.Position >= stream.Length;
+		}
+
+		/// <summary>
+		/// Проверяет является ли seek закрывающей последовательностью записи
+		/// Поддерживает EndOfLine = 0x0D и EndOfFields = 0x0A
+		/// </summary>
+		/// <param name="stream"></param>
+		/// <returns></returns>
+		private static bool IsEndOfClause(Stream stream)
+		{
+			int nextByte = stream.ReadByte();
+			if (nextByte == EndOfLine || nextByte == EndOfFields)
+			{
+				return true;
+			}
+
+			// When the first byte is not a terminator, a second byte is read only to detect end of
+			// file. A missing final terminator is then treated as the end of the record.
+			nextByte = stream.ReadByte();
+			if (nextByte == EndOfStream)
+			{
+				// В некоторых .csv файлах нет завершающей последовательности
+				// когда конец итема находится в конце файла. Здесь мы это обрабатываем
+				// заодно обрабатываем возможную ошибку в логике архива,
+				// когда конец элемента определяется по прочитанному в файле потока размеру,
+				// который может не совпадать с фактическим кол-вом байт в файле, что
+				// приведет к ошибке end of stream
+				return true;
+			}
+
+			return false;
+		}
+		
+	}
+}

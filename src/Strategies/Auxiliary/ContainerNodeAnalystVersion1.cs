@@ -1,0 +1,16 @@
+using CommonMxCommunication.DeviceStructs;
+using CommonMxCommunication.Interfaces.Auxiliary;
+
+namespace CommonMxCommunication.Strategies.Auxiliary
+{
+    public class ContainerNodeAnalystVersion1 : IContainerNodeAnalystStrategy
+    {
+        /// <summary>
+        /// Always uses the byte position in the tree as the identifier.
+        /// </summary>
+        public int GetIdentificator(int position, byte[] indexModifcator)
+        {
+            return position;
+        }
+    }
+}

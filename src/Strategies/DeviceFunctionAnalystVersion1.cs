@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommonMxCommunication.Communications;
+using CommonMxCommunication.DeviceStructs;
+using CommonMxCommunication.Interfaces;
+using CommonMxCommunication.Interfaces.Auxiliary;
+using CommonMxCommunication.Services;
+using Configurer.CommonObjects.DeviceInfoClasses;
+using Configurer.CommonObjects.Services;
+using Jalmenex.Common.Tools.Logging;
+using Jalmenex.Configurer.Localization.Properties;
+
+namespace CommonMxCommunication.Strategies
+{
+    public class DeviceFunctionAnalystVersion1 : IDeviceFunctionAnalyst
+    {
+        private readonly IArchiveParser _archiveParser;
+        public DeviceFunctionAnalystVersion1(IArchiveParser archiveParser)
+        {
+            _archiveParser = archiveParser;
+        }
+
+        /// <summary>
+        /// Folders are analysed before parameters; both write into the same AvailableServices
+        /// dictionary, where a later entry under the same key replaces an earlier one.
+        /// </summary>
+        public void ServiceAnalysys(MxProtocolDevice device, MxDeviceCommunication communication, List<AdditionalStatus> additionalStatuses)
+        {
+            AnalyzeFolders(device, communication, additionalStatuses);
+            AnalyzeParameters(device, communication, additionalStatuses);
+        }
+
+        private void AnalyzeFolders(MxProtocolDevice device, MxDeviceCommunication communication, List<AdditionalStatus> additionalStatuses)
+        {
+            // Always registered, even when the device offers no protocol tags.
+            communication.AvailableServices[typeof(IProtocolInfoService).Name] = CreateProtocolInfoService(device.DeviceContainers);
+            bool isTimeServiceNotFound = false;
+            bool isArchiveServiceNotFount = false;
+            // Never set to true here, so the missing device-info message is always logged.
+            bool isDeviceInfoContainerServiceNotFound = false;
+
+            // An exception from one folder adds a warning and moves on, so one bad folder does not
+            // stop the others.
+            foreach (var node in device.AllNodesFlatten.Where(node => node.IsFolder))
+            {
+                try
+                {
+                    if (node.Property.FullValue == 0x001E)
+                    {
+                        communication.AvailableServices[typeof(ITimeService).Name] = new TimeService(communication, node);
+                        isTimeServiceNotFound = true;
+                    }
+
+                    if (node.Property.FullValue == 0x0020)
+                    {
+                        communication.AvailableServices[typeof(IArchiveService).Name] = new ArchiveService(communication, _archiveParser);
+                        isArchiveServiceNotFount = true;
+                    }
+
+                    // The gateway is skipped when the folder has a modifier with header 0 whose
+                    // first value byte is 4.
+                    if (node.Property.FullValue == 0x1104)
+                    {
+                        if(node.Modificators.Any(modificator => modificator.Header == 0x00
+                            && modificator.Value != null && modificator.Value.Length > 0
+                            && modificator.Value[0] == 0x04 )) continue;
+
+                        communication.AvailableServices[typeof(IUniversalGatewayService).Name] = new UniversalGatewayService(device, communication, node);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    additionalStatuses.Add(new AdditionalStatus(ErrorLevel.Warning, Resources.ServiceCreationError));
+                    JalmenexLogging.LogInfoException(typeof(DeviceFunctionAnalystVersion1), nameof(ServiceAnalysys), node?.Name, ex);
+                }
+            }
+
+            if (!isTimeServiceNotFound)
+                JalmenexLogging.LogInfoMessage(typeof(DeviceFunctionAnalystVersion1), nameof(ServiceAnalysys), string.Empty,
+                    Resources.ConfigurationProtocol_TimeServiceNotFound);
+
+            if (!isArchiveServiceNotFount)
+                JalmenexLogging.LogInfoMessage(typeof(DeviceFunctionAnalystVersion1), nameof(ServiceAnalysys), string.Empty,
+                    Resources.ConfigurationProtocol_ArchiveServiceNotFound);
+
+            if (!isDeviceInfoContainerServiceNotFound)
+                JalmenexLogging.LogInfoMessage(typeof(DeviceFunctionAnalystVersion1), nameof(ServiceAnalysys), string.Empty,
+                    Resources.ConfigurationProtocol_DeviceInfoContainerServiceNotFound);
+        }
+
+        private void AnalyzeParameters(MxProtocolDevice device, MxDeviceCommunication communication, List<AdditionalStatus> additionalStatuses)
+        {
+            foreach (var node in device.AllNodesFlatten.Where(node => !node.IsFolder))
+            {
+                try
+                {
+                    // The sniffer is keyed by nameof, which gives the same string as
+                    // typeof(...).Name used for the other services.
+                    if (node.UID == 0x0012EF00)
+                    {
+                        communication.AvailableServices[nameof(ISnifferService)] = new SnifferService(communication, node);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    additionalStatuses.Add(new AdditionalStatus(ErrorLevel.Warning, Resources.ServiceCreationError));
+                    JalmenexLogging.LogInfoException(typeof(DeviceFunctionAnalystVersion1), nameof(ServiceAnalysys), node?.Name, ex);
+                }
+            }
+        }
+
+        private ProtocolInfoService CreateProtocolInfoService(IEnumerable<int> deviceContainers)
+        {
+            var containerTags = new List<Tuple<string, string>>();
+
+            var containerIds = deviceContainers as IList<int> ?? deviceContainers.ToList();
+            // ModbusTcp is listed only when both containers are present.
+            if (containerIds.Contains(0x0190) && containerIds.Contains(0x1100))
+            {
+                containerTags.Add(new Tuple<string, string>
+                    (Resources.Protocol, Resources.ModbusTcp));
+            }
+
+            return new ProtocolInfoService(containerTags);
+        }
+    }
+}
