@@ -19,6 +19,7 @@ using Jalmenex.Common.Tools.Crypto;
 using Jalmenex.Common.Tools.Logging;
 using Jalmenex.Configurer.Brand.Properties;
 using Jalmenex.Configurer.Localization.Properties;
+using Resources = Jalmenex.Configurer.Localization.Properties.Resources;
 using Attribute = Configurer.CommonObjects.ConfigurationClasses.Attribute;
 
 namespace CommonMxCommunication
@@ -322,7 +323,7 @@ namespace CommonMxCommunication
                 return ElementType.Multilingual;
             }
 
-            return deviceType;
+            return (ElementType)deviceType;
         }
 
         private string GetName(IEnumerable<NodeModificator> modificators, int currentStep,

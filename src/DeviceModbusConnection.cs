@@ -16,6 +16,7 @@ using Configurer.CommonObjects.ProjectClasses;
 using Modbus.Device;
 using Jalmenex.Common.Tools.Logging;
 using Jalmenex.Configurer.Localization.Properties;
+using Resources = Jalmenex.Configurer.Localization.Properties.Resources;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;

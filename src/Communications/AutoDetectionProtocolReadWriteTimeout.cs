@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using CommonMxCommunication.Properties;
 using Configurer.CommonObjects.Interfaces;
 using Jalmenex.Configurer.Localization.Properties;
+using Resources = Jalmenex.Configurer.Localization.Properties.Resources;
 
 namespace CommonMxCommunication.Communications
 {

@@ -1,5 +1,6 @@
 using CommonMxCommunication.Interfaces;
 using Jalmenex.Common.CommonResources.Properties;
+using CommonMxCommunication.Properties;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -22,7 +22,7 @@ namespace CommonMxCommunication.Helpers
         /// Метод преобразует входную строку в массив байтов
         /// </summary>
         /// <param name="hex">Входная строка</param>
-        public static byte[] StringToByteArray(string hex)
+        public static byte[] StringToByteArray(this string hex)
         {
             return Enumerable.Range(0, hex.Length)
                 .Where(x => x % 2 == 0)

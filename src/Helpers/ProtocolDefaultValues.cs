@@ -10,6 +10,8 @@ namespace CommonMxCommunication.Helpers
     {
         public static readonly DateTime BaseProtocolDate = new DateTime(2000, 01, 01);
 
+        public const int UintSize = sizeof(uint);
+
         public static object GetDefaultValue(ValueTypes type, IModbusValueConverter converter)
         {
             switch (type)

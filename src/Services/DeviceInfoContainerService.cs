@@ -216,7 +216,7 @@ namespace CommonMxCommunication.Services
 				return ElementType.String;
 			}
 
-			return deviceType;
+			return (ElementType)deviceType;
 		}
 
 	}

@@ -13,6 +13,7 @@ using System.Net;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using NuGet;
+using LocalPackage = Configurer.CommonObjects.Firmware.LocalPackage;
 using Jalmenex;
 using Jalmenex.Configurer.Localization.Properties;
 

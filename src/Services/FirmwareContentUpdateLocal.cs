@@ -10,6 +10,7 @@ using Configurer.CommonObjects.Firmware;
 using Configurer.CommonObjects.Services.FirmwareServices;
 using NuGet;
 using Jalmenex.Configuration;
+using Settings = Jalmenex.Configuration.Settings;
 using Jalmenex.Configurer.Localization.Properties;
 
 namespace CommonMxCommunication.Services
@@ -187,7 +188,7 @@ namespace CommonMxCommunication.Services
                     // The version is the part of the folder name after the "<group>.<number>."
                     // prefix. For example, "A.3.1.2" with modification "A.3" gives "1.2". A folder
                     // name shorter than the prefix throws ArgumentOutOfRangeException.
-                    var version = subdir.Split('\\').Last().Substring(deviceModification.Length + 1);
+                    var version = subdir.Split(Path.DirectorySeparatorChar).Last().Substring(deviceModification.Length + 1);
                     using (FileStream stream = new FileStream(jsonPath, FileMode.Open))
                     {
                         var contents = new DataContractJsonSerializer(typeof(List<IFirmwareContent>), new List<Type>
@@ -231,7 +232,7 @@ namespace CommonMxCommunication.Services
                         Directory.GetFiles(version).FirstOrDefault(file => file.Contains($".{FirmwareFileExtension}"));
                     // Strips the "<device name>." prefix. Folder names are compared
                     // case-sensitively here, unlike the lookup above.
-                    var firmwareVersion = version.Split('\\').Last().Replace(deviceName + ".", "");
+                    var firmwareVersion = version.Split(Path.DirectorySeparatorChar).Last().Replace(deviceName + ".", "");
                     // Throws if the same version appears under two vendor folders.
                     firmwaresDict.Add(firmwareVersion, new List<IFirmwareContent>
                     {

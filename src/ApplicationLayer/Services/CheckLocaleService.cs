@@ -8,10 +8,10 @@ using Configurer.CommonObjects.ProjectClasses;
 using CommonMxCommunication.Helpers;
 using Jalmenex.Common.Tools.Extensions;
 using Jalmenex.Common.Tools.Logging;
-using Properties = Jalmenex.Configurer.Localization.Properties;
 
 namespace CommonMxCommunication.ApplicationLayer.Services
 {
+    using Properties = Jalmenex.Configurer.Localization.Properties;
     /// <summary>
     /// Checks that all visible parameters and catalogues of a device share one set of locales
     /// matching the application language.

@@ -5,10 +5,10 @@ using CommonMxCommunication.ApplicationLayer.BoundaryDataObjects;
 using CommonMxCommunication.ApplicationLayer.Interfaces;
 using Modbus;
 using Jalmenex.Common.Tools.Logging;
-using Properties = Jalmenex.Configurer.Localization.Properties;
 
 namespace CommonMxCommunication.ApplicationLayer.Services
 {
+    using Properties = Jalmenex.Configurer.Localization.Properties;
     /// <summary>
     /// Чтения данных об алгоритме
     /// </summary>

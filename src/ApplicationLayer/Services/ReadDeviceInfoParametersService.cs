@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using CommonMxCommunication.ApplicationLayer.Interfaces;
 using Jalmenex.Common.Tools.Logging;
-using Properties = Jalmenex.Configurer.Localization.Properties;
 
 namespace CommonMxCommunication.ApplicationLayer.Services
 {
+    using Properties = Jalmenex.Configurer.Localization.Properties;
     /// <summary>
     /// Чтение параметров устройства
     /// </summary>

@@ -116,7 +116,7 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
                 out string hash);
             // The last backslash-separated segment of the device directory path is used as the
             // sub-catalog.
-            var subCatalog = catalog.Split('\\').Last();
+            var subCatalog = catalog.Split(Path.DirectorySeparatorChar).Last();
             // The Path attribute is resolved relative to the config file's own directory.
             var fullFilePath = Path.Combine(Path.GetDirectoryName(fileName), targetFilePath);
             return new FileDeviceConfiguration(uniqueId, subCatalog, name, group, version, hash, fullFilePath);
@@ -221,7 +221,7 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
         private static FileDeviceConfiguration CreateFileDeviceConfigurationByFirmwareFile(string catalog, string fileName,
             string group)
         {
-            var subCatalog = catalog.Split('\\').Last();
+            var subCatalog = catalog.Split(Path.DirectorySeparatorChar).Last();
             var name = subCatalog;
             var version = "";
             var fullFilePath = fileName;
