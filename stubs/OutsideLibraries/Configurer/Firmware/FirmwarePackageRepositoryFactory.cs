@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using NuGet;
 
 namespace Configurer.CommonObjects.Firmware
@@ -25,7 +26,23 @@ namespace Configurer.CommonObjects.Firmware
             if (string.IsNullOrWhiteSpace(feedPath))
                 throw new InvalidOperationException("No firmware package feed folder is configured.");
 
-            return Repositories.GetOrAdd(Path.GetFullPath(feedPath), path => new LocalPackageRepository(path));
+            return Repositories.GetOrAdd(Path.GetFullPath(feedPath), path => new FolderFeed(path));
+        }
+    
+        /// <summary>
+        /// A served feed marks only the newest version of each id as the latest; a bare folder
+        /// would mark every release, so it lists the newest version of each id only. Older
+        /// versions can still be installed by id and version.
+        /// </summary>
+        private sealed class FolderFeed : LocalPackageRepository
+        {
+            public FolderFeed(string path) : base(path)
+            {
+            }
+
+            public override IQueryable<IPackage> GetPackages() =>
+                base.GetPackages().ToList().GroupBy(p => p.Id, StringComparer.OrdinalIgnoreCase)
+                    .Select(g => g.OrderByDescending(p => p.Version).First()).AsQueryable();
         }
     }
 }
