@@ -45,6 +45,11 @@ namespace CommonMxCommunication.Tests
         public static StandInMxDeviceCommunication Connect(string trees) =>
             new StandInMxDeviceCommunication(StandInDevice.Parse(Describe(trees)));
 
+        /// <summary>As Connect, with a device that runs algorithm "Boiler", group 12, number 3, version 1.2.</summary>
+        public static StandInMxDeviceCommunication ConnectWithAlgorithm(string trees) =>
+            new StandInMxDeviceCommunication(StandInDevice.Parse(Describe(trees).Replace("<device ",
+                "<device algorithmName='Boiler' algorithmGroup='12' algorithmNumber='3' algorithmVersion='1.2' ")));
+
         /// <summary>Reads the device's configuration as the configurator does.</summary>
         public static async Task<Device> ReadAsync(StandInMxDeviceCommunication communication, string password)
         {

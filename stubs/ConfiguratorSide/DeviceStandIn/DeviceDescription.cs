@@ -19,6 +19,11 @@
 // Types: float, fixpoint, unsigned, signed, enum, datetime, date, time, string, stream.
 // Size is in bytes, for enum in bits. Access: rw, ro, disabled or a number (the access byte).
 // Elements and attributes the loader does not know are kept in Element for later use.
+// <status encoding="utf-8">name;value;status rows</status>: the status file (file 1), see
+// StandInDevice.PasswordStatusClock.cs.
+// <archive end="0D0A"><part><record time="..." uid="..." value="..." status="1"/></part></archive>:
+// the archive index (file 0x4000) and parts (0x1000 on), see StandInDevice.Archive.cs.
+// firmwareFile="0x8000" on <device>: the file it takes firmware in (default 0x90), see StandInDevice.Firmware.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

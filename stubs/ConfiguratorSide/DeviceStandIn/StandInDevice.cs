@@ -18,7 +18,7 @@ using Modbus.IO;
 
 namespace ConfiguratorSide.DeviceStandIn
 {
-    public class StandInDevice : IModbusTransportChannel
+    public partial class StandInDevice : IModbusTransportChannel
     {
         public const ushort CurrentProgramFile = 0xFFF0;
         public const ushort DefaultProgramFile = 0xFFE0;
@@ -104,6 +104,8 @@ namespace ConfiguratorSide.DeviceStandIn
             {
                 Files[CurrentProgramFile] = program;
                 Files[DefaultProgramFile] = program;
+                BuildStatusFile();
+                BuildArchive();
             }
         }
 
@@ -221,6 +223,7 @@ namespace ConfiguratorSide.DeviceStandIn
             var count = Word(pdu, 3);
             var addresses = Enumerable.Range(start, count).Select(a => (ushort)a).ToList();
             CheckHeld(addresses.All(Registers.ContainsKey), pdu[0]);
+            RegistersRead?.Invoke(start, count);
             return new[] { pdu[0], (byte)(count * 2) }
                 .Concat(addresses.SelectMany(a => new[] { (byte)(Registers[a] >> 8), (byte)Registers[a] }))
                 .ToArray();
@@ -235,6 +238,7 @@ namespace ConfiguratorSide.DeviceStandIn
             for (var i = 0; i < count; i++)
                 Registers[(ushort)(start + i)] = values[i];
             RegistersWritten?.Invoke(start, values);
+            ApplyClock(start, values);
             return pdu.Take(5).ToArray();
         }
 
@@ -276,6 +280,8 @@ namespace ConfiguratorSide.DeviceStandIn
         private void OnFileWritten(ushort file, byte[] content)
         {
             FileWritten?.Invoke(file, content);
+            ReceiveFirmware(file, content);
+            if (TakePasswordOrRestartFile(file, content)) return;
             Files[file] = content;
         }
 
