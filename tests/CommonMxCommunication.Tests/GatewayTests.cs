@@ -48,7 +48,7 @@ namespace CommonMxCommunication.Tests
             // Interface: a hex number below 0x100 is a mask, a larger one or a dotted address an IP.
             Assert.Equal("40", Assert.IsType<RouteMask>(RouteInterfaceFactory.Create("40")).Value);
             Assert.Equal("C0A80001", Assert.IsType<RouteIpAddress>(RouteInterfaceFactory.Create("C0A80001")).Value);
-            Assert.Equal("192.168.0.1", Assert.IsType<RouteIpAddress>(RouteInterfaceFactory.Create("192.168.0.1")).Value);
+            Assert.Equal("127.0.0.9", Assert.IsType<RouteIpAddress>(RouteInterfaceFactory.Create("127.0.0.9")).Value);
             Assert.Equal("0", Assert.IsType<RouteMask>(RouteInterfaceFactory.Create("none")).Value);
 
             Assert.Equal("1F6", RoutePortFactory.Create("1F6").Value);
