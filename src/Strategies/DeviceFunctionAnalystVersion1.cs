@@ -37,7 +37,6 @@ namespace CommonMxCommunication.Strategies
             communication.AvailableServices[typeof(IProtocolInfoService).Name] = CreateProtocolInfoService(device.DeviceContainers);
             bool isTimeServiceNotFound = false;
             bool isArchiveServiceNotFount = false;
-            // Never set to true here, so the missing device-info message is always logged.
             bool isDeviceInfoContainerServiceNotFound = false;
 
             // An exception from one folder adds a warning and moves on, so one bad folder does not
@@ -56,6 +55,14 @@ namespace CommonMxCommunication.Strategies
                     {
                         communication.AvailableServices[typeof(IArchiveService).Name] = new ArchiveService(communication, _archiveParser);
                         isArchiveServiceNotFount = true;
+                    }
+
+                    // The info folder holds the module name; the SNMP folder holds the enterprise number.
+                    if (node.Children.Any(child => child.UID == 0x149F00))
+                    {
+                        var snmpFolder = device.AllNodesFlatten.First(folder => folder.IsFolder && folder.Children.Any(child => child.UID == 0x125E00));
+                        communication.AvailableServices[typeof(IDeviceInfoContainerService).Name] = new DeviceInfoContainerService(node, snmpFolder);
+                        isDeviceInfoContainerServiceNotFound = true;
                     }
 
                     // The gateway is skipped when the folder has a modifier with header 0 whose
