@@ -196,7 +196,7 @@ namespace CommonMxCommunication
                 JalmenexLogging.LogErrorMessage(thisType, nameof(ReadConfigurationAsync), communication.Address, ex.Message);
                 additionalStatuses.Add(new AdditionalStatus(ErrorLevel.Fail, Resources.ConfigurationProtocol_InvalidArgument));
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 additionalStatuses.Add(new AdditionalStatus(ErrorLevel.Fail, Resources.UnknownError));
                 JalmenexLogging.LogErrorException(thisType, nameof(ReadConfigurationAsync), Resources.UnknownError, ex);

@@ -336,18 +336,18 @@ namespace CommonMxCommunication.Communications
                 {
                     JalmenexLogging.LogErrorException(type, method, parameter.Name, e, mxParameterCom.ToString());
                     // A lost connection means no later parameter in the list can succeed, so every
-                    // parameter not yet read successfully, including the current one and those
-                    // after it, is marked failed and the loop stops. Parameters already out of
+                    // parameter not yet read successfully or failed, including the current one and
+                    // those after it, is marked failed and the loop stops. Parameters already out of
                     // range stay in both the out-of-range list and the failed list, since only
-                    // successful ones are excluded.
-                    failed.AddRange(enumerableParams.Except(successful));
+                    // successful and failed ones are excluded.
+                    failed.AddRange(enumerableParams.Except(successful).Except(failed));
                     message = String.Format(Local.ReadParamsDisconnectError, Base.AppTitleMessage);
                     break;
                 }
                 catch (System.IO.IOException e)
                 {
                     JalmenexLogging.LogErrorException(type, method, parameter.Name, e, mxParameterCom.ToString());
-                    failed.AddRange(enumerableParams.Except(successful));
+                    failed.AddRange(enumerableParams.Except(successful).Except(failed));
                     message = String.Format(Local.ReadParamsDisconnectError, Base.AppTitleMessage);
                     break;
                 }
@@ -413,16 +413,15 @@ namespace CommonMxCommunication.Communications
                         JalmenexLogging.LogErrorException(type, method, parameter.Name, e, mxParameterCom.ToString());
                         // On a disconnect, every parameter not yet written, including the current
                         // one, is appended to the failures already collected, and writing stops. A
-                        // parameter that timed out earlier is already in failed and also not in
-                        // sucessful, so it can appear twice.
-                        failed = failed.Concat(parametersList.Except(sucessful)).ToList();
+                        // parameter that timed out earlier is already in failed and is not added again.
+                        failed = failed.Concat(parametersList.Except(sucessful).Except(failed)).ToList();
                         message = String.Format(Local.WriteParamsDisconnectError, Base.AppTitleMessage);
                         break;
                     }
                     catch (System.IO.IOException e)
                     {
                         JalmenexLogging.LogErrorException(type, method, parameter.Name, e, mxParameterCom.ToString());
-                        failed = failed.Concat(parametersList.Except(sucessful)).ToList();
+                        failed = failed.Concat(parametersList.Except(sucessful).Except(failed)).ToList();
                         message = String.Format(Local.WriteParamsDisconnectError, Base.AppTitleMessage);
                         break;
                     }
@@ -509,8 +508,9 @@ namespace CommonMxCommunication.Communications
         [OnDeserialized]
         private void OnDeserialized(StreamingContext context)
         {
-            // If the field was not deserialized, these writes go into a temporary dictionary and
-            // are discarded, because the property does not store it back.
+            // Data without the services field leaves it null: a new dictionary keeps the services
+            // restored below.
+            _availableServices = _availableServices ?? new Dictionary<string, IDeviceService>();
             if (!AvailableServices.ContainsKey(nameof(IReadWriteService)))
                 AvailableServices[nameof(IReadWriteService)] = new ReadWriteService(this);
             if (!AvailableServices.ContainsKey(nameof(IRebootService)))

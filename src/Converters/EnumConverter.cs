@@ -76,9 +76,8 @@ namespace CommonMxCommunication.Converters
 
             if (value > supportedEnumValues.Last().Value || value < supportedEnumValues.FirstOrDefault().Value)
             {
-                // Out-of-range reads fall back to 0, which is then indexed relative to the
-                // minimum.
-                value = 0;
+                // Out-of-range reads fall back to the minimum, the first choice.
+                value = (int) _minimumValue;
             }
             
             return new ValueTypes.EnumValue(supportedEnumValues, supportedEnumValues[(int) (value - _minimumValue)]);

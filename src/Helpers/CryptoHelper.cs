@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
 
 namespace CommonMxCommunication.Helpers
 {
@@ -69,6 +71,8 @@ namespace CommonMxCommunication.Helpers
                 throw new ArgumentNullException(nameof(key));
             if (iv is null || iv.Length == 0)
                 throw new ArgumentNullException(nameof(iv));
+            if (padding == PaddingMode.None && (DES.IsWeakKey(key) || DES.IsSemiWeakKey(key)))
+                return TransformWithWeakKey(true, plainData, key, iv);
             byte[] result;
 
             using (DES sAlg = DES.Create())
@@ -107,6 +111,8 @@ namespace CommonMxCommunication.Helpers
                 throw new ArgumentNullException(nameof(key));
             if (iv is null || iv.Length == 0)
                 throw new ArgumentNullException(nameof(iv));
+            if (padding == PaddingMode.None && (DES.IsWeakKey(key) || DES.IsSemiWeakKey(key)))
+                return TransformWithWeakKey(false, cipherData, key, iv);
             // Объект DES с указанными ключом и вектором инициализации
             using (DES sAlg = DES.Create())
             {
@@ -124,6 +130,17 @@ namespace CommonMxCommunication.Helpers
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// DES in CBC mode without padding for a weak key, such as the all-zero key of an empty
+        /// password: the framework's DES refuses weak keys, BouncyCastle's takes them.
+        /// </summary>
+        private static byte[] TransformWithWeakKey(bool forEncryption, byte[] data, byte[] key, byte[] iv)
+        {
+            var cipher = CipherUtilities.GetCipher("DES/CBC/NoPadding");
+            cipher.Init(forEncryption, new ParametersWithIV(new KeyParameter(key), iv));
+            return cipher.DoFinal(data);
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace CommonMxCommunication.Helpers
         /// <returns>Код таблицы кодирования</returns>
         public static int GetTableCodeByLocale(int locale)
         {
-            return LanguageToModificator.FirstOrDefault(e => e.Value.Modificator == (locale & 0x000F)).Value.TableCode;
+            return LanguageToModificator.Values.FirstOrDefault(e => e.Modificator == (locale & 0x000F))?.TableCode ?? throw new KeyNotFoundException();
         }
         /// <summary>
         /// Метод выполняет определения языка

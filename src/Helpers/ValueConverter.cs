@@ -68,7 +68,7 @@ namespace CommonMxCommunication.Helpers {
         private static string ConvertString(byte[] value) {
             int encoding;
             try {
-                encoding = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentCulture.TwoLetterISOLanguageName].TableCode;
+                encoding = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentUICulture.TwoLetterISOLanguageName].TableCode;
             } catch(KeyNotFoundException) {
                 encoding = 1251;
             }
@@ -233,12 +233,12 @@ namespace CommonMxCommunication.Helpers {
             switch (type) {
                 case ValueTypes.Float:
 
-                    // Lengths up to 4 take the low-order bytes of a float. Larger lengths always
-                    // emit a full 8-byte double whatever byteLength says.
+                    // Lengths up to 4 take the high-order bytes (sign and exponent first) of a
+                    // float. Larger lengths always emit a full 8-byte double whatever byteLength says.
                     if (byteLength < 5) {
                         return BitConverter.GetBytes((float)value)
                             .Reverse()
-                            .Skip(4-byteLength)
+                            .Take(byteLength)
                             .ToArray();
                     }
                     
@@ -288,7 +288,7 @@ namespace CommonMxCommunication.Helpers {
         private static byte[] ConvertBackString(object value) {
             int encoding;
             try {
-                encoding = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentCulture.TwoLetterISOLanguageName].TableCode;
+                encoding = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentUICulture.TwoLetterISOLanguageName].TableCode;
             } catch(KeyNotFoundException) {
                 encoding = 1251;
             }

@@ -153,8 +153,9 @@ namespace CommonMxCommunication.Services
             }
             catch (Exception ex)
             {
-                // Send errors are written to the console only and never reach the caller.
+                // Send errors are written to the console and reach the caller.
                 Console.WriteLine(ex);
+                throw;
             }
         }
 

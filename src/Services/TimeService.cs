@@ -197,9 +197,9 @@ namespace CommonMxCommunication.Services
 
         internal async Task<TimeZoneInfo> GetTimeZoneShift(ModbusMaster master, byte slaveAddress)
         {
-            var converter = new TimeZoneConverter(2);
+            var converter = new TimeZoneConverter(_timeZoneValueSize);
             var regs = await master.ReadHoldingRegistersAsync(slaveAddress,
-                _timeZoneAddress, (ushort)(_timeZoneValueSize / 2));
+                _timeZoneAddress, (ushort)(_timeZoneValueSize > 1 ? _timeZoneValueSize / 2 : 1));
             return (TimeZoneInfo)converter.Convert(regs.FromModbusUshorts(), false);
         }
 

@@ -51,14 +51,14 @@ namespace CommonMxCommunication.Strategies
 			if (IsNeedToSetUniversalGatewayRoutesOption(node))
 			{
 				int routesCount = GetUniversalGatewayRoutesCount(node);
-				// The routes node stores the count on itself, and each direct child gets a route
-				// option, including children without a value modificator.
+				// The routes node stores the count on itself, and each direct child without a value
+				// modificator, the children that the count holds, gets a route option.
 				SetOption(node, additionalStatuses, new UniversalGatewayRoutesCountOption
 				{
 					RoutesCount = routesCount
 				});
 
-				foreach (Node child in node.Children)
+				foreach (Node child in node.Children.Where(child => !child.Modificators.Any(value => value.Header == ModificatorHeaders.Value)))
 				{
 					SetOption(child, additionalStatuses, new UniversalGatewayRouteOption());
 				}

@@ -41,16 +41,18 @@ namespace CommonMxCommunication.Tests
         }
 
         [Theory]
-        [InlineData("4.1", "0D0A")]   // ArchiveParserVersion2: a record may end with CR LF
-        [InlineData("4", "0A0D")]     // ArchiveVladParserVersion1: fields end with LF, the record with CR
-        public async Task EachProtocolVersionReadsItsRecordEnd(string protocol, string end)
+        [InlineData("4.1", "0D0A", "0D0A", "0", "BAD")]   // ArchiveParserVersion2: a record may end with CR LF
+        [InlineData("4", "0A0D", "0A0D", "0", "BAD")]     // ArchiveVladParserVersion1: fields end with LF, the record with CR
+        [InlineData("4.1", "0D0A", "", "0", "BAD")]       // ArchiveParserVersion2: the last record may lack its end,
+        [InlineData("4.1", "0D0A", "", "10", "10")]       // whether its last field is one byte or longer
+        public async Task EachProtocolVersionReadsItsRecordEnd(string protocol, string end, string lastEnd, string lastStatus, string lastQuality)
         {
             var communication = new StandInMxDeviceCommunication(StandInDevice.Parse(
                 $@"<device name='Logger' protocol='{protocol}' password='pw' host='127.0.0.2'>
                      <archive end='{end}'>
                        <part>
                          <record time='2024-01-01T00:00:00' uid='0x0101' value='7' status='1' />
-                         <record time='2024-01-01T00:00:10' uid='0x0101' raw='none' status='0' />
+                         <record time='2024-01-01T00:00:10' uid='0x0101' raw='none' status='{lastStatus}' end='{lastEnd}' />
                        </part>
                      </archive>
                      <folder name='Root' uid='0x0100'>
@@ -63,7 +65,7 @@ namespace CommonMxCommunication.Tests
 
             // Without a time folder the times stay as stored; a value that is not hex stays as text.
             Assert.Equal(new[] { "Root.Level=7 (GOOD)" }, Values(archive, new DateTime(2024, 1, 1, 0, 0, 0)));
-            Assert.Equal(new[] { "Root.Level=none (BAD)" }, Values(archive, new DateTime(2024, 1, 1, 0, 0, 10)));
+            Assert.Equal(new[] { $"Root.Level=none ({lastQuality})" }, Values(archive, new DateTime(2024, 1, 1, 0, 0, 10)));
         }
 
         [Fact]

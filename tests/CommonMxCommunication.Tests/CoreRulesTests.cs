@@ -13,6 +13,7 @@ using CommonMxCommunication.Helpers;
 using ConfiguratorSide.DeviceStandIn;
 using Configurer.CommonObjects.DeviceInfoClasses;
 using Xunit;
+using EnumValue = Configurer.CommonObjects.ValueTypes.EnumValue;
 using FixPoint = Configurer.CommonObjects.ValueTypes.FixPoint;
 
 namespace CommonMxCommunication.Tests
@@ -29,6 +30,11 @@ namespace CommonMxCommunication.Tests
             Assert.Equal(0, cipher.Length % 8);
             Assert.Equal(plain, CryptoHelper.Decrypt(cipher, "secret"));
             Assert.Throws<CryptographicException>(() => CryptoHelper.Decrypt(cipher, "other"));
+
+            // An empty password takes DES's all-zero key, a weak key.
+            var withoutPassword = CryptoHelper.Encrypt(plain, "");
+            Assert.Equal(plain, CryptoHelper.Decrypt(withoutPassword, null));
+            Assert.Throws<CryptographicException>(() => CryptoHelper.Decrypt(withoutPassword, "secret"));
         }
 
         [Fact]
@@ -49,6 +55,9 @@ namespace CommonMxCommunication.Tests
             var bytes = shortFloat.ConvertBack(1.5f);
             Assert.Equal(BitConverter.GetBytes(1.5f).Skip(2).ToArray(), bytes);
             Assert.Equal(1.5f, shortFloat.Convert(bytes));
+#pragma warning disable CS0618 // ValueConverter is obsolete
+            Assert.Equal(1.5f, ValueConverter.Convert(ValueConverter.ConvertBack(1.5f, ValueTypes.Float, 2).Reverse().ToArray(), ValueTypes.Float));
+#pragma warning restore CS0618
 
             // Modificator 5 holds the signed point position of a fixed-point value.
             var node = new Node(new NodeProperty(), null, null, null, null,
@@ -56,6 +65,14 @@ namespace CommonMxCommunication.Tests
             var fixPoint = (FixPoint)new FixPointConverter(2, node).Convert(new byte[] { 0xD2, 0x04 });
             Assert.Equal(1234L, fixPoint.Value);
             Assert.Equal(2, fixPoint.PointPosition);
+
+            // A 3-bit enum narrowed to 2..5 by modificators 7 and 8: a value out of range reads as
+            // the first choice.
+            var enumNode = new Node(ArraysHelpers.ByteArrayToStructure<NodeProperty>(new byte[] { 3, 0, 4, 0 }), null, null, null, null,
+                new List<NodeModificator> { new NodeModificator(1, 7, new byte[] { 2 }), new NodeModificator(1, 8, new byte[] { 5 }) }, 0, 0, false);
+            var enumValue = (EnumValue)new EnumConverter(enumNode, new string[0]).Convert(new byte[] { 7 });
+            Assert.Equal(new[] { 2, 3, 4, 5 }, enumValue.ElementPossibleValues.Select(e => e.Value));
+            Assert.Equal(2, enumValue.SelectedValue.Value);
         }
 
         [Fact]

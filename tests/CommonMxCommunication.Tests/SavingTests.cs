@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using CommonMxCommunication.Communications;
 using CommonMxCommunication.Services;
 using ConfiguratorSide;
@@ -17,7 +18,7 @@ namespace CommonMxCommunication.Tests
     // configurator keeps it in a project.
     public class SavingTests
     {
-        private static MxDeviceCommunication SaveAndLoad(MxDeviceCommunication communication)
+        private static MxDeviceCommunication SaveAndLoad(MxDeviceCommunication communication, bool withoutServices = false)
         {
             var serializer = new DataContractSerializer(typeof(MxDeviceCommunication),
                 DeviceModbusConnection.KnownTypes.Concat(new[] { typeof(StandInMxDeviceCommunication) }));
@@ -25,7 +26,13 @@ namespace CommonMxCommunication.Tests
             {
                 serializer.WriteObject(stream, communication);
                 stream.Position = 0;
-                return (MxDeviceCommunication)serializer.ReadObject(stream);
+                if (!withoutServices)
+                    return (MxDeviceCommunication)serializer.ReadObject(stream);
+                // Data saved without the services field.
+                var saved = XDocument.Load(stream);
+                saved.Root.Elements().Single(element => element.Name.LocalName == "_availableServices").Remove();
+                using (var reader = saved.CreateReader())
+                    return (MxDeviceCommunication)serializer.ReadObject(reader);
             }
         }
 
@@ -58,12 +65,14 @@ namespace CommonMxCommunication.Tests
             Assert.Equal(original.CurrentDevice.AllDeviceParameters.Single(p => p.Name == "Setpoint").Value, values[setpoint]);
         }
 
-        [Fact]
-        public void LoadingRestoresTheCommonServicesButNotPasswordAndInfo()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LoadingRestoresTheCommonServicesButNotPasswordAndInfo(bool withoutServices)
         {
-            var original = new StandInMxDeviceCommunication(Demo("127.0.0.21"), areServicesAvailable: false);
+            var original = new StandInMxDeviceCommunication(Demo(withoutServices ? "127.0.0.22" : "127.0.0.21"), areServicesAvailable: false);
 
-            var loaded = SaveAndLoad(original);
+            var loaded = SaveAndLoad(original, withoutServices);
 
             Assert.Equal(new[] { nameof(ICalibrationService), nameof(IFirmwareAutoUpdateService), nameof(IFirmwareUpdateService),
                     nameof(IReadWriteService), nameof(IRebootService) },

@@ -1,5 +1,6 @@
 // Job 12: the traffic sniffer (SnifferService) and the decoding of its packets (SnifferPacketFactory).
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using CommonMxCommunication.DeviceStructs.Sniffer;
 using CommonMxCommunication.Factories.Sniffer;
@@ -52,9 +53,9 @@ namespace CommonMxCommunication.Tests
             await Assert.ThrowsAsync<DeviceOfflineException>(() => sniffer.StopSnifferAsync());
             await communication.GetModbusMaster();
 
-            // A packet that cannot be sent is dropped without an error.
+            // A packet that cannot be sent gives the link's error.
             await communication.LockConnection();
-            await sniffer.SendPacket(new byte[] { 0x01, 0x64 });
+            await Assert.ThrowsAsync<IOException>(() => sniffer.SendPacket(new byte[] { 0x01, 0x64 }));
             Assert.Empty(communication.StandIn.RawReceived);
         }
 

@@ -42,9 +42,8 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 
 			stream.Seek(1, SeekOrigin.Current);
 
-			// IsEndOfClause reads one or two bytes, so the loop body steps back 2 to the field
-			// start. A field must therefore be at least 2 bytes, or the step back misplaces the
-			// position.
+			// IsEndOfClause reads one or two bytes (or steps one past the end after a one-byte
+			// last field), so the loop body steps back 2 to the field start.
 			while (!IsEndOfClause(stream))
 			{
 				stream.Position = stream.Position - 2;
@@ -55,10 +54,11 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 				do
 				{
 					fieldByte = stream.ReadByte();
+					// The last field of the file may have no terminator: the end of the stream
+					// ends it, stepped over as if it were one byte.
 					if (fieldByte == EndOfStream)
-						throw new System.ArgumentException(
-							$"Unexpected end of stream, expected Delimiter(0x3B) or EndOfFields(0x0A), last delimiter position: {lastDelimiterPos}, current position: {stream.Position}");
-				} while (fieldByte != Delimiter && fieldByte != EndOfFields && fieldByte != EndOfLine);
+						stream.Seek(1, SeekOrigin.Current);
+				} while (fieldByte != Delimiter && fieldByte != EndOfFields && fieldByte != EndOfLine && fieldByte != EndOfStream);
 
 				// Step back off the terminator so the field length excludes it.
 				stream.Position--;
@@ -100,13 +100,14 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 		private static bool IsEndOfClause(Stream stream)
 		{
 			int nextByte = stream.ReadByte();
-			if (nextByte == EndOfLine || nextByte == EndOfFields)
+			if (nextByte == EndOfLine || nextByte == EndOfFields || nextByte == EndOfStream)
 			{
 				return true;
 			}
 
-			// When the first byte is not a terminator, a second byte is read only to detect end of
-			// file. A missing final terminator is then treated as the end of the record.
+			// When the first byte is not a terminator, a second byte is read; at the end of the
+			// file the first byte is a one-byte last field without its terminator, so the
+			// position steps one past the end for the caller's step back of 2.
 			nextByte = stream.ReadByte();
 			if (nextByte == EndOfStream)
 			{
@@ -116,7 +117,7 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 				// когда конец элемента определяется по прочитанному в файле потока размеру,
 				// который может не совпадать с фактическим кол-вом байт в файле, что
 				// приведет к ошибке end of stream
-				return true;
+				stream.Seek(1, SeekOrigin.Current);
 			}
 
 			return false;

@@ -4,12 +4,12 @@
 // length in bytes), all encrypted with its password.
 // A record is the time (4 bytes, seconds since 2000-01-01 UTC, least significant first), ';',
 // then the fields "UID;value;status" (UID and value in hex, most significant byte first), then
-// the record end (the archive's end attribute in hex, CR LF by default).
+// the record end (the record's or the archive's end attribute in hex, CR LF by default).
 // Description:
 // <archive end="0D0A">
 //   <part>
 //     <record time="2024-05-01T10:00:00" uid="0x00400201" value="23" status="1"/>
-//     <record time="..." uid="..." raw="field text as is" status="0"/>
+//     <record time="..." uid="..." raw="field text as is" status="0" end=""/>
 //   </part>
 // </archive>
 // value is in the form of the parameter's type (see ProgramBuilder.RegisterBytes); raw is written
@@ -57,7 +57,7 @@ namespace ConfiguratorSide.DeviceStandIn
             return BitConverter.GetBytes((uint)(time - ProtocolDefaultValues.BaseProtocolDate).TotalSeconds)
                 .Concat(new[] { (byte)';' })
                 .Concat(Encoding.GetEncoding(1251).GetBytes(fields))
-                .Concat(end)
+                .Concat(record.Attribute("end") != null ? DeviceDescription.ParseHex((string)record.Attribute("end")) : end)
                 .ToArray();
         }
     }
