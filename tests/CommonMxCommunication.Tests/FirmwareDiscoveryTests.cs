@@ -43,6 +43,15 @@ namespace CommonMxCommunication.Tests
         }
 
         [Fact]
+        public void FirmwareOfVersion10IsNewerThanOfVersion9()
+        {
+            _folders.File("Firmware/Mx/MX110/MX110.9.0/old.fw");
+            var newest = _folders.File("Firmware/Mx/MX110/MX110.10.0/new.fw");
+
+            Assert.Equal(new[] { newest }, new DiscoverConfigurationsService().DiscoverConfigurations().Cast<FileDeviceConfiguration>().Select(c => c.FilePath));
+        }
+
+        [Fact]
         public void MissingFoldersGiveNoConfigurations()
         {
             Assert.Empty(new DiscoverConfigurationsService().DiscoverConfigurations());

@@ -9,6 +9,7 @@ using Configurer.CommonObjects.DeviceInfoClasses;
 using Configurer.CommonObjects.Interfaces;
 using Jalmenex.Configurer.Localization.Properties;
 using Jalmenex.Common.Tools.Logging;
+using CommonMxCommunication.Helpers;
 
 namespace CommonMxCommunication.InfrastructureLayer.Details.Services
 {
@@ -191,9 +192,9 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
             {
                 if (!Directory.EnumerateDirectories(directory).Any())
                     continue;
-                // Only the last version directory in ordinal string order is used. For example,
-                // "10" sorts before "9", so "9" would be picked.
-                var newestDirection = Directory.GetDirectories(directory).OrderBy(dir => dir).Last();
+                // Only the last version directory in version order is used, so "10" is picked over
+                // "9".
+                var newestDirection = Directory.GetDirectories(directory).OrderBy(dir => dir, VersionNameComparer.Instance).Last();
                 deviceConfigurations.AddRange(Directory.GetFiles(newestDirection)
                     .Select(fileName => DiscoverDeviceConfigurationByFirmwareFile(directory, fileName, group))
                     .Where(deviceConfiguration => deviceConfiguration != null));
