@@ -6,6 +6,7 @@ using Configurer.CommonObjects.Firmware;
 using Configurer.CommonObjects.ProjectClasses;
 using Configurer.CommonObjects.Services.FirmwareServices;
 using CommonMxCommunication.Communications;
+using CommonMxCommunication.Helpers;
 using System;
 using System.IO;
 using System.Linq;
@@ -145,13 +146,12 @@ namespace CommonMxCommunication.Services
                 return null;
             }
 
-            // The newest folder is chosen by ordinal name order, not by version, so "1.10" sorts
-            // before "1.9".
-            var lastFirmwareFilesFolderPath = Directory.GetDirectories(deviceFirmwareFilePath).OrderBy(dir => dir).Last();
+            // The newest folder is chosen by version order, so "1.10" sorts after "1.9".
+            var lastFirmwareFilesFolderPath = Directory.GetDirectories(deviceFirmwareFilePath).OrderBy(dir => dir, VersionNameComparer.Instance).Last();
 
-            // Any file whose name contains the modification text is taken, which may also be the
-            // nupkg itself.
-            var devicePackagePath = Directory.GetFiles(lastFirmwareFilesFolderPath).FirstOrDefault(file => file.Contains(deviceModification));
+            // The first file whose own name contains the modification text is taken; the nupkg,
+            // whose name holds the number as well, is not.
+            var devicePackagePath = Directory.GetFiles(lastFirmwareFilesFolderPath).FirstOrDefault(file => Path.GetFileName(file).Contains(deviceModification) && !file.EndsWith($".{NugetPackageFileExtension}"));
             var devicePackageNupkgPath = Directory.GetFiles(lastFirmwareFilesFolderPath).FirstOrDefault(file => file.EndsWith($".{NugetPackageFileExtension}"));
 
             if (string.IsNullOrEmpty(devicePackagePath) || string.IsNullOrEmpty(devicePackageNupkgPath))
@@ -166,7 +166,8 @@ namespace CommonMxCommunication.Services
 
             var currentVersion = Version.Parse(localPackage.Version.ToString());
 
-            var isVersionEqualOrHigher = VersionChecker.IsCurrentVersionEqualOrHigher(currentVersion, Version.Parse(deviceVersion));
+            // A device version that is not in dotted numeric form offers nothing, as on the download path.
+            var isVersionEqualOrHigher = !Version.TryParse(deviceVersion, out var parsedDeviceVersion) || VersionChecker.IsCurrentVersionEqualOrHigher(currentVersion, parsedDeviceVersion);
 
             return isVersionEqualOrHigher ? null : localPackage;
         }
@@ -182,18 +183,18 @@ namespace CommonMxCommunication.Services
                 Directory.CreateDirectory(rootDirectoryPath);
             }
 
-            // Matches the first folder whose name contains the group text anywhere, so group "1"
-            // also matches a folder named "12".
-            var firmwareDeviceDirectoryPath = Directory.EnumerateDirectories(rootDirectoryPath).FirstOrDefault(dir => dir.IndexOf(deviceGroup, StringComparison.InvariantCultureIgnoreCase) >= 0);
+            // Matches the folder named as the group, ignoring case, so group "1" does not match a
+            // folder named "12".
+            var firmwareDeviceDirectoryPath = Directory.EnumerateDirectories(rootDirectoryPath).FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), deviceGroup, StringComparison.InvariantCultureIgnoreCase));
 
             if (string.IsNullOrEmpty(firmwareDeviceDirectoryPath))
             {
                 return null;
             }
 
-            // Returns null when no subfolder holds "group.number", and callers treat that the same
-            // as a missing device.
-            return Directory.EnumerateDirectories(firmwareDeviceDirectoryPath).FirstOrDefault(dir => dir.IndexOf(deviceGroupNum, StringComparison.InvariantCultureIgnoreCase) >= 0);
+            // Returns null when no subfolder is named "group.number", and callers treat that the
+            // same as a missing device.
+            return Directory.EnumerateDirectories(firmwareDeviceDirectoryPath).FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), deviceGroupNum, StringComparison.InvariantCultureIgnoreCase));
         }
 
         private async Task<IPackage> GetPackageToUpdateForNonSupportedAlgorithmDevice(Device device)
@@ -210,11 +211,11 @@ namespace CommonMxCommunication.Services
                 Directory.CreateDirectory(Jalmenex.Configuration.Default.AutoDetectionFirmwareFilesPath);
             }
 
-            // Searches every title folder for a device folder whose name contains the id, with
-            // case. The first hit decides the result, and later folders are not tried.
+            // Searches every title folder for a device folder named as the id, with case. The
+            // first hit decides the result, and later folders are not tried.
             foreach (var directory in Directory.EnumerateDirectories(Jalmenex.Configuration.Default.AutoDetectionFirmwareFilesPath))
             {
-                var devicePath = Directory.EnumerateDirectories(directory).FirstOrDefault(dir => dir.Contains(packageId));
+                var devicePath = Directory.EnumerateDirectories(directory).FirstOrDefault(dir => Path.GetFileName(dir) == packageId);
 
                 if (!string.IsNullOrEmpty(devicePath))
                 {
@@ -223,7 +224,7 @@ namespace CommonMxCommunication.Services
                         return null;
                     }
 
-                    var lastFolderPath = Directory.GetDirectories(devicePath).OrderBy(dir => dir).Last();
+                    var lastFolderPath = Directory.GetDirectories(devicePath).OrderBy(dir => dir, VersionNameComparer.Instance).Last();
 
                     // Uses Contains, so a name with ".fw" anywhere in it, not only at the end, is
                     // accepted.
@@ -240,7 +241,7 @@ namespace CommonMxCommunication.Services
                         PackagePath = deviceFwPackagePath
                     };
 
-                    return !VersionChecker.IsCurrentVersionEqualOrHigher(Version.Parse(localPackage.Version.ToString()), Version.Parse(device.DeviceCommunication.Version)) ? localPackage : null;
+                    return Version.TryParse(device.DeviceCommunication.Version, out var deviceVersion) && !VersionChecker.IsCurrentVersionEqualOrHigher(Version.Parse(localPackage.Version.ToString()), deviceVersion) ? localPackage : null;
                 }
             }
             return null;
@@ -305,11 +306,10 @@ namespace CommonMxCommunication.Services
                         return deviceName;
                     }
 
-                    // Reads the first file, in the newest version folder, whose path contains
-                    // "ru". That can also match other text in the path, and a null path ends in
-                    // the catch.
+                    // Reads the first file, in the newest version folder, whose name contains
+                    // "ru". A null path ends in the catch.
                     packageId = DevicesMatchingParser.GetDevicesDeviceLocalizedNames(
-                            Directory.EnumerateFiles(Directory.GetDirectories(devicesMatchingPackagePath).OrderBy(dir => dir).Last()).FirstOrDefault(filePath => filePath.Contains("ru")))
+                            Directory.EnumerateFiles(Directory.GetDirectories(devicesMatchingPackagePath).OrderBy(dir => dir, VersionNameComparer.Instance).Last()).FirstOrDefault(filePath => Path.GetFileName(filePath).Contains("ru")))
                         .Where(name => name.LocalizedName == deviceName).Select(name => name.Name).FirstOrDefault();
                 }
 
