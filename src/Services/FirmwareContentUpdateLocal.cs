@@ -9,6 +9,7 @@ using Configurer.CommonObjects.DeviceInfoClasses;
 using Configurer.CommonObjects.Firmware;
 using Configurer.CommonObjects.Services.FirmwareServices;
 using NuGet;
+using CommonMxCommunication.Helpers;
 using Jalmenex.Configuration;
 using Settings = Jalmenex.Configuration.Settings;
 using Jalmenex.Configurer.Localization.Properties;
@@ -102,10 +103,10 @@ namespace CommonMxCommunication.Services
                 return;
             }
 
-            // Max compares the keys as strings, so "10.0" sorts below "9.0". An empty dictionary
-            // throws InvalidOperationException here. SelectedVersion is left unchanged on this
-            // path.
-            var maxAvailableVersion = FirmwaresDict.Keys.Max();
+            // The keys are compared as versions, so "10.0" sorts above "9.0". An empty dictionary
+            // throws InvalidOperationException here.
+            var maxAvailableVersion = FirmwaresDict.Keys.OrderBy(key => key, VersionNameComparer.Instance).Last();
+            SelectedVersion = maxAvailableVersion;
             SelectedFirmware = FirmwaresDict[maxAvailableVersion].FirstOrDefault(e => e.IsChecked);
         }
 
@@ -189,7 +190,7 @@ namespace CommonMxCommunication.Services
                     // prefix. For example, "A.3.1.2" with modification "A.3" gives "1.2". A folder
                     // name shorter than the prefix throws ArgumentOutOfRangeException.
                     var version = subdir.Split(Path.DirectorySeparatorChar).Last().Substring(deviceModification.Length + 1);
-                    using (FileStream stream = new FileStream(jsonPath, FileMode.Open))
+                    using (FileStream stream = new FileStream(jsonPath, FileMode.Open, FileAccess.Read))
                     {
                         var contents = new DataContractJsonSerializer(typeof(List<IFirmwareContent>), new List<Type>
                             {
@@ -211,11 +212,12 @@ namespace CommonMxCommunication.Services
 
             foreach (var vendorPath in Directory.EnumerateDirectories(Settings.Default.AutoDetectionFirmwareFilesPath))
             {
-                // Takes the first folder whose name contains the device name, ignoring case. A
-                // shorter name can therefore match a longer device's folder.
+                // Takes the first folder named as the device, ignoring case, so a shorter name does
+                // not match a longer device's folder, and a name missing from the matching list
+                // (null) matches none.
                 var devicePath =
                     Directory.EnumerateDirectories(vendorPath)
-                        .FirstOrDefault(dir => dir.ToLower().Contains(deviceName.ToLower()));
+                        .FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), deviceName, StringComparison.OrdinalIgnoreCase));
 
                 if (string.IsNullOrEmpty(devicePath))
                 {
@@ -266,7 +268,7 @@ namespace CommonMxCommunication.Services
                 {
                     var devicePath =
                         Directory.EnumerateDirectories(vendorPath)
-                            .FirstOrDefault(dir => dir.ToLower().Contains(packageId.ToLower()));
+                            .FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), packageId, StringComparison.OrdinalIgnoreCase));
 
                     if (string.IsNullOrEmpty(devicePath))
                     {
@@ -339,10 +341,10 @@ namespace CommonMxCommunication.Services
                     return deviceName;
                 }
 
-                var dirs = localNames.OrderBy(dir => dir);
-                // The folder that sorts last by string is taken as newest, and the first file
-                // whose path contains "ru" is read.
-                var filePath = Directory.EnumerateFiles(dirs.Last()).FirstOrDefault(file => file.Contains("ru"));
+                var dirs = localNames.OrderBy(dir => dir, VersionNameComparer.Instance);
+                // The folder that sorts last by version is taken as newest, and the first file
+                // whose name contains "ru" is read.
+                var filePath = Directory.EnumerateFiles(dirs.Last()).FirstOrDefault(file => Path.GetFileName(file).Contains("ru"));
 
                 var deviceLocalizedNames = DevicesMatchingParser.GetDevicesDeviceLocalizedNames(filePath);
                 findedInvariantDeviceName =

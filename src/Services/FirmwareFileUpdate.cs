@@ -11,6 +11,7 @@ using Jalmenex.Configurer.Localization.Properties;
 using CommonMxCommunication.Communications;
 using CommonMxCommunication.Helpers;
 using CommonMxCommunication.InfrastructureLayer.Details.Interfaces;
+using CommonMxCommunication.InfrastructureLayer.Details.Services;
 
 namespace CommonMxCommunication.Services
 {
@@ -58,8 +59,8 @@ namespace CommonMxCommunication.Services
                 throw new FileNotFoundException("FirmwareFileUpdate", filePath);
             }
 
-            // The comparison is case-sensitive and has no dot, so "EXE" is not matched.
-            if (filePath.EndsWith(FirmwareProgramFileExtension))
+            // The comparison ignores case, so "EXE" is matched as well; it has no dot.
+            if (filePath.EndsWith(FirmwareProgramFileExtension, StringComparison.OrdinalIgnoreCase))
             {
                 return await UpdateFirmwareByFirmwareProgramFile(filePath, progress);
             }
@@ -73,7 +74,13 @@ namespace CommonMxCommunication.Services
         public MxDeviceCommunication Communication
         {
             get { return _mxDeviceCommunication; }
-            set { _mxDeviceCommunication = value; }
+            set
+            {
+                _mxDeviceCommunication = value;
+                // The loader is pointed at the new link too; it is not set yet while the
+                // constructor runs.
+                if (_firmwareLoader is FirmwareLoaderService loader) loader.CommunicationSettings = value.GetCommunicationSettings();
+            }
         }
 
         public string FileFormatFilter => Resources.ConfigurationProtocol_FirmwareFileFilter;

@@ -83,17 +83,17 @@ namespace CommonMxCommunication.Services
                     }
                     else
                     {
-                        // With no version match, the folder that sorts last by string is used.
+                        // With no version match, the folder that sorts last by version is used.
                         // Last throws when the category folder is empty.
                         vendorPath = Directory.GetDirectories(Path.Combine(Settings.Default.AutoDetectionFirmwareFilesPath,
                                 ContentFirmwareUpdate.FirmwareCategory))
-                            .OrderBy(dir => dir).Last();
+                            .OrderBy(dir => dir, VersionNameComparer.Instance).Last();
                     }
 
-                    // The cast throws if SelectedFirmware is another IFirmwareContent type, and a
-                    // null SelectedFirmware throws here.
+                    // The cast throws if SelectedFirmware is another IFirmwareContent type. With no
+                    // selection, the file path taken above from the newest catalog entry is used.
                     var filePath = Path.Combine(vendorPath,
-                        ((FirmwareContentFile) ContentFirmwareUpdate.SelectedFirmware).FilePath);
+                        ((FirmwareContentFile) ContentFirmwareUpdate.SelectedFirmware)?.FilePath ?? FileFirmwareUpdate.FilePath);
 
                     FileFirmwareUpdate.FilePath = filePath;
                 }
@@ -131,22 +131,24 @@ namespace CommonMxCommunication.Services
                 var fileName = ((FirmwareContentFile) ContentFirmwareUpdate?.SelectedFirmware)?.FilePath;
 
 
-                // Searches every folder under the category for the file name and takes the first
-                // folder whose path ends with the selected version. A null version or file name
-                // throws, and a missing match makes Path.Combine throw.
+                // Searches every folder under the category for the file and takes the first folder
+                // whose path ends with the selected version. A null file name throws. With a null
+                // version or no match the file path is left as it is, for the fallback in
+                // UpdateFirmware.
                 var firmwareDirectory = Directory
                     .EnumerateDirectories(Path.Combine(Settings.Default.AutoDetectionFirmwareFilesPath, category),
                         "*", SearchOption.AllDirectories)
-                    .Where(dir => Directory.GetFiles(dir, fileName).Any())
-                    .FirstOrDefault(dir => dir.EndsWith(version));
+                    .Where(dir => File.Exists(Path.Combine(dir, fileName)))
+                    .FirstOrDefault(dir => version != null && dir.EndsWith(version));
 
-                firmwareUpdate.FilePath = Path.Combine(firmwareDirectory, fileName);
+                if (firmwareDirectory != null)
+                    firmwareUpdate.FilePath = Path.Combine(firmwareDirectory, fileName);
             }
             
             void SelectFilePathFromMaxAvailableVersion()
             {
-                // Uses the string-maximum key, the same rule as SelectFirmwareToUpdate.
-                var availableFirmware = ContentFirmwareUpdate.FirmwaresDict[ContentFirmwareUpdate.FirmwaresDict.Keys.Max()]
+                // Uses the highest version key, the same rule as SelectFirmwareToUpdate.
+                var availableFirmware = ContentFirmwareUpdate.FirmwaresDict[ContentFirmwareUpdate.FirmwaresDict.Keys.OrderBy(key => key, VersionNameComparer.Instance).Last()]
                     .FirstOrDefault(e => e.IsChecked);
                 FileFirmwareUpdate.FilePath =
                     (availableFirmware as FirmwareContentFile)?.FilePath;
@@ -199,7 +201,12 @@ namespace CommonMxCommunication.Services
         public MxDeviceCommunication Communication
         {
             get { return _mxDeviceCommunication; }
-            set { _mxDeviceCommunication = value; }
+            set
+            {
+                _mxDeviceCommunication = value;
+                // A file updater already built is handed the new link as well.
+                if (_firmwareFileUpdate.IsValueCreated) _firmwareFileUpdate.Value.Communication = value;
+            }
         }
 
         public string Name => "Update";
