@@ -1,5 +1,5 @@
-// Job 17: the algorithm parameters of a read device taken into its communication
-// (UpdateAlgorithmParametersService.Update). Job 18: pasting parameter values from the
+// The algorithm parameters of a read device taken into its communication
+// (UpdateAlgorithmParametersService.Update), and pasting parameter values from the
 // configurator's clipboard into a device (DevicePasteHelper.PasteFromClipboard).
 using System.Linq;
 using System.Threading.Tasks;

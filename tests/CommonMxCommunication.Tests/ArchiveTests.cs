@@ -1,4 +1,4 @@
-// Job 10: reading the device's archive (ArchiveService.ReadArchive).
+// Reading the device's archive (ArchiveService.ReadArchive).
 using System;
 using System.Linq;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Rules that every job rests on: the device cipher, the CRC, the converters' byte rules and the
+// Rules the whole library rests on: the device cipher, the CRC, the converters' byte rules and the
 // readers' version rules.
 using System;
 using System.Collections.Generic;

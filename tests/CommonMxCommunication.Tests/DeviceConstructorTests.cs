@@ -1,4 +1,4 @@
-// Job 3: building the configurator's Device (DeviceConstructor.ConstructDevice, its checks and
+// Building the configurator's Device (DeviceConstructor.ConstructDevice, its checks and
 // ReadParametersValue).
 using System.Collections.Generic;
 using System.Linq;

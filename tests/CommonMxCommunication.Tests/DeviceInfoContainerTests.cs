@@ -8,7 +8,7 @@ using Resources = Jalmenex.Configurer.Localization.Properties.Resources;
 
 namespace CommonMxCommunication.Tests
 {
-    // Job 21: the device info container, offered by the communication after a read and filled
+    // The device info container, offered by the communication after a read and filled
     // from the default values of the info and SNMP nodes of the device's program.
     public class DeviceInfoContainerTests
     {

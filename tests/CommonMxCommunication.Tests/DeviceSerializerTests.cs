@@ -1,4 +1,4 @@
-// Job 2: decoding a stored device program (DeviceSerializer.ReadConfiguration).
+// Decoding a stored device program (DeviceSerializer.ReadConfiguration).
 using System.Collections.Generic;
 using System.Linq;
 using CommonMxCommunication.DeviceStructs;

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CommonMxCommunication.Tests
 {
-    // Job 15: firmware packages found in the feed and downloaded, and the newer local package for a device.
+    // Firmware packages found in the feed and downloaded, and the newer local package for a device.
     [Collection(FirmwareCollection.Name)]
     public sealed class FirmwareAutoUpdateTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CommonMxCommunication.Tests
 {
-    // Job 16: configurations found in the local configuration and firmware folders.
+    // Configurations found in the local configuration and firmware folders.
     [Collection(FirmwareCollection.Name)]
     public sealed class FirmwareDiscoveryTests : IDisposable
     {

@@ -12,8 +12,8 @@ using Xunit;
 
 namespace CommonMxCommunication.Tests
 {
-    // Job 14, the device part: a .fw image encrypted with the session password and written to the
-    // device's firmware file (0x90, else 0x8000).
+    // Firmware update from a file, the device part: a .fw image encrypted with the session
+    // password and written to the device's firmware file (0x90, else 0x8000).
     public sealed class FirmwareFileTests : IDisposable
     {
         private readonly byte[] _image = Enumerable.Range(0, 300).Select(i => (byte)(i * 7)).ToArray();

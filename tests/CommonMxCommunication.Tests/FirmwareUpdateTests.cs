@@ -14,8 +14,9 @@ using Xunit;
 
 namespace CommonMxCommunication.Tests
 {
-    // Job 14 without the device side: the vendor's loader program (stubs/firmware-loader/loader.exe)
-    // run as the firmware file, and the firmware kept in the local folders.
+    // Firmware update from a file without the device side: the vendor's loader program
+    // (stubs/firmware-loader/loader.exe) run as the firmware file, and the firmware kept in the
+    // local folders.
     [Collection(FirmwareCollection.Name)]
     public sealed class FirmwareUpdateTests : IDisposable
     {

@@ -1,4 +1,4 @@
-// Job 11: the universal gateway's mode and routing table (UniversalGatewayService) and the
+// The universal gateway's mode and routing table (UniversalGatewayService) and the
 // factories that sort a routing record's fields.
 using System.Text;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-// Job 5: the identity check (MxDeviceCommunication.CheckIsOnline): is the device at the
+// The identity check (MxDeviceCommunication.CheckIsOnline): is the device at the
 // communication's address still the one read before?
 using System.Threading.Tasks;
 using ConfiguratorSide;

@@ -1,4 +1,4 @@
-// Jobs 6 and 7: the password change (PasswordService.UpdatePassword) and the status info
+// The password change (PasswordService.UpdatePassword) and the status info
 // (InfoService.GetDeviceInfo), through the concrete communication on the device stand-in.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Job 4: reading, updating and writing parameters through the communication (UpdateParameters,
+// Reading, updating and writing parameters through the communication (UpdateParameters,
 // WriteParameters and ReadParametersValues of MxDeviceCommunication).
 using System.Linq;
 using System.Threading.Tasks;

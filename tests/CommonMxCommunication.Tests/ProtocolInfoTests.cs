@@ -1,4 +1,4 @@
-// Job 13: the protocol information and the Modbus map (ProtocolInfoService.ProtocolInformation and
+// The protocol information and the Modbus map (ProtocolInfoService.ProtocolInformation and
 // CreateCommunicationTable), as the communication offers them after a device was read.
 using System;
 using System.Data;

@@ -1,4 +1,4 @@
-// Job 1: reading a device's configuration (DeviceModbusConnection.ReadConfigurationAsync).
+// Reading a device's configuration (DeviceModbusConnection.ReadConfigurationAsync).
 using System;
 using System.Linq;
 using System.Threading.Tasks;

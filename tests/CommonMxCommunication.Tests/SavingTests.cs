@@ -14,7 +14,7 @@ using Xunit;
 
 namespace CommonMxCommunication.Tests
 {
-    // Job 20: a communication saved and loaded with the DataContract serializer, as the
+    // A communication saved and loaded with the DataContract serializer, as the
     // configurator keeps it in a project.
     public class SavingTests
     {

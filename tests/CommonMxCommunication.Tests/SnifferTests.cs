@@ -1,4 +1,4 @@
-// Job 12: the traffic sniffer (SnifferService) and the decoding of its packets (SnifferPacketFactory).
+// The traffic sniffer (SnifferService) and the decoding of its packets (SnifferPacketFactory).
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-// Jobs 8 and 9: the device's time (TimeService.GetTimeInfo, SetTime) and its restart
+// The device's time (TimeService.GetTimeInfo, SetTime) and its restart
 // (RebootService.Reboot), through the concrete communication on the device stand-in.
 using System;
 using System.Threading;

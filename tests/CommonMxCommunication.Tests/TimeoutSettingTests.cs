@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CommonMxCommunication.Tests
 {
-    // Job 19: the read/write time-out setting of the configuration protocol.
+    // The read/write time-out setting of the configuration protocol.
     public class TimeoutSettingTests
     {
         [Fact]

@@ -212,7 +212,7 @@ namespace ConfiguratorSide.DeviceStandIn
         public bool WriteOnly { get; set; }
         public bool Archived { get; set; }
 
-        /// <summary>Values as text in the form of the type (see ValueCodec).</summary>
+        /// <summary>Values as text in the form of the type (see ProgramBuilder.RegisterBytes).</summary>
         public string Value { get; set; }
         public string Default { get; set; }
         public string Min { get; set; }

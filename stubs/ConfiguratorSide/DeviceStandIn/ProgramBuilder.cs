@@ -1,7 +1,7 @@
 // Stand-in for an MX-series controller (the configurator's side): builds the device's program
-// file from a device description, in the container format that src/Strategies read (see
-// /tmp/team/FORMAT.md): plain program header with its CRC-32, the storage container (header,
-// property, node, descriptor and string areas), the other containers, all encrypted with the
+// file from a device description, in the container format that src/Strategies read: plain
+// program header with its CRC-32, the storage container (header, property, node, descriptor
+// and string areas), the other containers, all encrypted with the
 // library's CryptoHelper and the device password. It also encodes values the way the library's
 // converters read them, for the registers and for the default/min/max modificators.
 using System;
