@@ -61,7 +61,7 @@ namespace CommonMxCommunication.Tests
 
             // Modificator 5 holds the signed point position of a fixed-point value.
             var node = new Node(new NodeProperty(), null, null, null, null,
-                new List<NodeModificator> { new NodeModificator(1, 5, new byte[] { 2 }) }, 0, 0, false);
+                new List<NodeModificator> { new NodeModificator(1, (int)ModificatorHeader.PointPosition, new byte[] { 2 }) }, 0, 0, false);
             var fixPoint = (FixPoint)new FixPointConverter(2, node).Convert(new byte[] { 0xD2, 0x04 });
             Assert.Equal(1234L, fixPoint.Value);
             Assert.Equal(2, fixPoint.PointPosition);
@@ -69,7 +69,7 @@ namespace CommonMxCommunication.Tests
             // A 3-bit enum narrowed to 2..5 by modificators 7 and 8: a value out of range reads as
             // the first choice.
             var enumNode = new Node(ArraysHelpers.ByteArrayToStructure<NodeProperty>(new byte[] { 3, 0, 4, 0 }), null, null, null, null,
-                new List<NodeModificator> { new NodeModificator(1, 7, new byte[] { 2 }), new NodeModificator(1, 8, new byte[] { 5 }) }, 0, 0, false);
+                new List<NodeModificator> { new NodeModificator(1, (int)ModificatorHeader.MinValue, new byte[] { 2 }), new NodeModificator(1, (int)ModificatorHeader.MaxValue, new byte[] { 5 }) }, 0, 0, false);
             var enumValue = (EnumValue)new EnumConverter(enumNode, new string[0]).Convert(new byte[] { 7 });
             Assert.Equal(new[] { 2, 3, 4, 5 }, enumValue.ElementPossibleValues.Select(e => e.Value));
             Assert.Equal(2, enumValue.SelectedValue.Value);

@@ -29,17 +29,17 @@ namespace CommonMxCommunication.Tests
 
         public FirmwareTestFolders()
         {
-            var s = Settings.Default;
-            _saved = new[] { s.ProgramDataPath, s.AppDataPath, s.AutoDetectionFirmwareFilesPath,
-                s.AutoDetectionFirmwareLocalConfigsPath, s.AutoDetectionDevicesConfigurationPath, s.FirmwarePackagesFeedPath };
+            var settings = Settings.Default;
+            _saved = new[] { settings.ProgramDataPath, settings.AppDataPath, settings.AutoDetectionFirmwareFilesPath,
+                settings.AutoDetectionFirmwareLocalConfigsPath, settings.AutoDetectionDevicesConfigurationPath, settings.FirmwarePackagesFeedPath };
             // Hex digits only: the library picks the devices-matching file by "ru" in its path.
             Root = Path.Combine(Path.GetTempPath(), "fw" + Guid.NewGuid().ToString("N"));
-            s.ProgramDataPath = Path.Combine(Root, "ProgramData");
-            s.AppDataPath = "Jalmenex";
-            s.AutoDetectionFirmwareFilesPath = Path.Combine(Root, "Firmware");
-            s.AutoDetectionFirmwareLocalConfigsPath = Path.Combine(Root, "FirmwareConfigs");
-            s.AutoDetectionDevicesConfigurationPath = Path.Combine(Root, "DevicesConfigurations");
-            s.FirmwarePackagesFeedPath = Path.Combine(Root, "Feed");
+            settings.ProgramDataPath = Path.Combine(Root, "ProgramData");
+            settings.AppDataPath = "Jalmenex";
+            settings.AutoDetectionFirmwareFilesPath = Path.Combine(Root, "Firmware");
+            settings.AutoDetectionFirmwareLocalConfigsPath = Path.Combine(Root, "FirmwareConfigs");
+            settings.AutoDetectionDevicesConfigurationPath = Path.Combine(Root, "DevicesConfigurations");
+            settings.FirmwarePackagesFeedPath = Path.Combine(Root, "Feed");
             // Each test reads its own devices-matching file, as on a fresh start of the configurator.
             typeof(DevicesMatchingParser).GetProperty(nameof(DevicesMatchingParser.DevicesNames)).SetValue(null, null);
         }
@@ -107,13 +107,13 @@ namespace CommonMxCommunication.Tests
 
         public void Dispose()
         {
-            var s = Settings.Default;
-            s.ProgramDataPath = _saved[0];
-            s.AppDataPath = _saved[1];
-            s.AutoDetectionFirmwareFilesPath = _saved[2];
-            s.AutoDetectionFirmwareLocalConfigsPath = _saved[3];
-            s.AutoDetectionDevicesConfigurationPath = _saved[4];
-            s.FirmwarePackagesFeedPath = _saved[5];
+            var settings = Settings.Default;
+            settings.ProgramDataPath = _saved[0];
+            settings.AppDataPath = _saved[1];
+            settings.AutoDetectionFirmwareFilesPath = _saved[2];
+            settings.AutoDetectionFirmwareLocalConfigsPath = _saved[3];
+            settings.AutoDetectionDevicesConfigurationPath = _saved[4];
+            settings.FirmwarePackagesFeedPath = _saved[5];
             if (Directory.Exists(Root))
                 Directory.Delete(Root, true);
         }

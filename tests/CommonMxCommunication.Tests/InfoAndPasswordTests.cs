@@ -28,12 +28,12 @@ namespace CommonMxCommunication.Tests
         public async Task TheNewPasswordReachesTheDeviceAndTheSession()
         {
             var communication = await ReadDemoAsync();
-            var passwords = communication.GetService<IPasswordService>();
+            var passwordService = communication.GetService<IPasswordService>();
 
-            await passwords.UpdatePassword("пароль2", "demo");
+            await passwordService.UpdatePassword("пароль2", "demo");
 
             Assert.Equal("пароль2", communication.StandIn.Password);
-            Assert.Equal("пароль2", passwords.CurrentSessionPassword);
+            Assert.Equal("пароль2", passwordService.CurrentSessionPassword);
             Assert.NotNull((await TestDevices.ReadAsync(communication, "пароль2")).RootParameterCatalogue);
         }
 
@@ -41,13 +41,13 @@ namespace CommonMxCommunication.Tests
         public async Task AWrongOldPasswordOrALostDeviceKeepsBothPasswords()
         {
             var communication = await ReadDemoAsync();
-            var passwords = communication.GetService<IPasswordService>();
+            var passwordService = communication.GetService<IPasswordService>();
 
-            await Assert.ThrowsAsync<ArgumentException>(() => passwords.UpdatePassword("new", "wrong"));
+            await Assert.ThrowsAsync<ArgumentException>(() => passwordService.UpdatePassword("new", "wrong"));
             communication.StandIn.IsOffline = true;
-            await Assert.ThrowsAsync<DeviceOfflineException>(() => passwords.UpdatePassword("new", "demo"));
+            await Assert.ThrowsAsync<DeviceOfflineException>(() => passwordService.UpdatePassword("new", "demo"));
 
-            Assert.Equal("demo", passwords.CurrentSessionPassword);
+            Assert.Equal("demo", passwordService.CurrentSessionPassword);
             Assert.Equal("demo", communication.StandIn.Password);
         }
 

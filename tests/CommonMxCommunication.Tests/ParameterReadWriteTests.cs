@@ -54,8 +54,8 @@ namespace CommonMxCommunication.Tests
         [Fact]
         public async Task AReadIsPartialOrFailedByWhatWasReadOutOfRangeOrNotAtAll()
         {
-            var (communication, p) = await ReadThreeAsync();
-            var (a, b, c) = (p[0], p[1], p[2]);
+            var (communication, parameters) = await ReadThreeAsync();
+            var (a, b, c) = (parameters[0], parameters[1], parameters[2]);
             communication.StandIn.Registers[0x10] = 200;
             communication.StandIn.Registers.Remove(0x12);
 
@@ -84,8 +84,8 @@ namespace CommonMxCommunication.Tests
         [Fact]
         public async Task ADeviceThatStopsAnsweringFailsEveryParameterNotRead()
         {
-            var (communication, p) = await ReadThreeAsync();
-            var (a, b, c) = (p[0], p[1], p[2]);
+            var (communication, parameters) = await ReadThreeAsync();
+            var (a, b, c) = (parameters[0], parameters[1], parameters[2]);
             var device = communication.StandIn;
             device.Registers[0x10] = 200;
             device.RegistersRead = (start, count) => device.IsOffline |= start == 0x11;
@@ -102,8 +102,8 @@ namespace CommonMxCommunication.Tests
         [Fact]
         public async Task AWriteStopsAtADisconnectAndKeepsTheUnwrittenChanges()
         {
-            var (communication, p) = await ReadThreeAsync();
-            var (a, b, c) = (p[0], p[1], p[2]);
+            var (communication, parameters) = await ReadThreeAsync();
+            var (a, b, c) = (parameters[0], parameters[1], parameters[2]);
             var device = communication.StandIn;
             (a.Value, b.Value, c.Value) = (10ul, 20ul, 30ul);
             device.RegistersWritten = (start, values) => device.IsOffline |= start == 0x10;
@@ -121,8 +121,8 @@ namespace CommonMxCommunication.Tests
         [Fact]
         public async Task AWriteTheDeviceRefusesFailsOnlyThatParameter()
         {
-            var (communication, p) = await ReadThreeAsync();
-            var (a, b) = (p[0], p[1]);
+            var (communication, parameters) = await ReadThreeAsync();
+            var (a, b) = (parameters[0], parameters[1]);
             communication.StandIn.Registers.Remove(0x10);
             (a.Value, b.Value) = (10ul, 20ul);
 

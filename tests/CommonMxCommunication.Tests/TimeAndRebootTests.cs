@@ -81,11 +81,11 @@ namespace CommonMxCommunication.Tests
         {
             var communication = await ReadDemoAsync();
             var reboot = communication.GetService<IRebootService>();
-            var passwords = communication.GetService<IPasswordService>();
+            var passwordService = communication.GetService<IPasswordService>();
 
-            passwords.CurrentSessionPassword = "wrong";
+            passwordService.CurrentSessionPassword = "wrong";
             await Assert.ThrowsAsync<DeviceOfflineException>(() => reboot.Reboot(communication));
-            passwords.CurrentSessionPassword = "demo";
+            passwordService.CurrentSessionPassword = "demo";
             communication.StandIn.IsOffline = true;
             await Assert.ThrowsAsync<DeviceOfflineException>(() => reboot.Reboot(communication));
 

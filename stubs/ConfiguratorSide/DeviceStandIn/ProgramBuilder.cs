@@ -18,7 +18,6 @@ namespace ConfiguratorSide.DeviceStandIn
     {
         private const int StorageContainerId = 2;
         private const int HeaderSize = 68;
-        private static readonly DateTime BaseDate = new DateTime(2000, 1, 1);
 
         /// <summary>The program file as the device keeps it: encrypted with the password.</summary>
         public static byte[] Build(DeviceDescription description, string password) =>
@@ -44,7 +43,7 @@ namespace ConfiguratorSide.DeviceStandIn
             var strings = new List<string>();
             var nodes = description.AllNodes.ToList();
 
-            var propertyIndex = nodes.Select(node => IndexOf(properties, PropertyOf(node))).ToList();
+            var propertyIndex = nodes.Select(node => IndexOfOrAdd(properties, PropertyOf(node))).ToList();
             var descriptorIndex = nodes.Select(node =>
             {
                 var descriptor = DescriptorOf(node, strings);
@@ -156,7 +155,7 @@ namespace ConfiguratorSide.DeviceStandIn
                 strings.Add(node.Suffix);
             }
             if (node.Archived)
-                Add(ModificatorHeader.Value, new byte[] { 0x01 });
+                Add(ModificatorHeader.Value, new[] { ModificatorsValues.IsArchivable });
             foreach (var modificator in node.Modificators)
                 Add((ModificatorHeader)modificator.Key, modificator.Value);
 
@@ -211,7 +210,7 @@ namespace ConfiguratorSide.DeviceStandIn
                     return Integer((ulong)long.Parse(text, culture), size);
                 case ValueTypes.DateTime:
                 case ValueTypes.Date:
-                    return Integer((ulong)(DateTime.Parse(text, culture) - BaseDate).TotalSeconds, size);
+                    return Integer((ulong)(DateTime.Parse(text, culture) - ProtocolDefaultValues.BaseProtocolDate).TotalSeconds, size);
                 case ValueTypes.Time:
                     return Integer((ulong)TimeSpan.Parse(text, culture).TotalSeconds, size);
                 case ValueTypes.String:
@@ -236,7 +235,7 @@ namespace ConfiguratorSide.DeviceStandIn
 
         private static byte[] Int32(int value) => BitConverter.GetBytes(value);
 
-        private static int IndexOf(List<byte[]> list, byte[] item)
+        private static int IndexOfOrAdd(List<byte[]> list, byte[] item)
         {
             var index = list.FindIndex(existing => existing.SequenceEqual(item));
             if (index >= 0)

@@ -29,14 +29,14 @@ namespace ConfiguratorSide.DeviceStandIn
             if (file != FirmwareFile && file != ExtendedFirmwareFile)
                 return;
             if (file != OwnFirmwareFile)
-                throw new SlaveException(21, IllegalDataAddress);
+                throw new SlaveException(WriteFileFunction, IllegalDataAddress);
             try
             {
                 Firmware = CryptoHelper.Decrypt(content, Password);
             }
             catch (CryptographicException)
             {
-                throw new SlaveException(21, IllegalDataValue);
+                throw new SlaveException(WriteFileFunction, IllegalDataValue);
             }
         }
     }

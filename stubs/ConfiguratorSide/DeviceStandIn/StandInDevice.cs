@@ -15,6 +15,7 @@ using System.Linq;
 using System.Text;
 using Modbus;
 using Modbus.IO;
+using Modbus.Message;
 
 namespace ConfiguratorSide.DeviceStandIn
 {
@@ -185,10 +186,10 @@ namespace ConfiguratorSide.DeviceStandIn
                 {
                     switch (requestPdu[0])
                     {
-                        case 3: return ReadRegisters(requestPdu);
-                        case 16: return WriteRegisters(requestPdu);
-                        case 20: return ReadFileRecord(requestPdu);
-                        case 21: return WriteFileRecord(requestPdu);
+                        case ModbusMessages.ReadHoldingRegisters: return ReadRegisters(requestPdu);
+                        case ModbusMessages.WriteMultipleRegisters: return WriteRegisters(requestPdu);
+                        case ModbusMessages.ReadFileRecord: return ReadFileRecord(requestPdu);
+                        case ModbusMessages.WriteFileRecord: return WriteFileRecord(requestPdu);
                         default: throw new SlaveException(requestPdu[0], IllegalFunction);
                     }
                 }
