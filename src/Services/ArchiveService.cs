@@ -124,7 +124,7 @@ namespace CommonMxCommunication.Services
 					if (timeService != null && timeService.CanSyncTimeZone)
 					{
 						// Only the base UTC offset is applied; daylight saving rules are not used.
-						timeZoneShiftInSeconds = (await timeService.GetTimeZoneShift(modbus, _mxDeviceCommunication.ModbusAddress)).BaseUtcOffset.TotalSeconds;
+						timeZoneShiftInSeconds = (await timeService.GetTimeZone(modbus, _mxDeviceCommunication.ModbusAddress)).BaseUtcOffset.TotalSeconds;
 					}
 
 					var registeredSources = new HashSet<string>();

@@ -195,9 +195,9 @@ namespace CommonMxCommunication.Services
 		/// <param name="converter">Конвертер атрибута</param>
 		private object GetDefaultValue(Node node, IModbusValueConverter converter)
 		{
-			// Modificators appear to be a value type: FirstOrDefault with no match gives a default
-			// whose Value is null, hence the null check instead of a null attribute check.
-			var attribute = node.Modificators.FirstOrDefault(mod => mod.Header == 0x06);
+			// NodeModificator is a struct: FirstOrDefault with no match gives a default whose Value
+			// is null, hence the null check instead of a null attribute check.
+			var attribute = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.DefaualtValue);
 
 			// The value comes from modificator header 0x06 and is converted from those bytes.
 			return attribute.Value == null ? null : converter.Convert(attribute.Value, false);
@@ -206,17 +206,17 @@ namespace CommonMxCommunication.Services
 		/// <summary>
 		/// Получить тип данных элемента (учитывает, что строка берется по-другому чем остальные числа)
 		/// </summary>
-		private ElementType GetElementType(ValueTypes deviceType, IEnumerable<NodeModificator> modificators)
+		private ElementType GetElementType(ValueTypes valueType, IEnumerable<NodeModificator> modificators)
 		{
-			var flagParameter = modificators.FirstOrDefault(mod => mod.Header == 0x09);
+			var displayModificator = modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.Display);
 
 			// Если флаг присутствует и состоит из одного байта равному 4на (100в - String)
-			if (flagParameter.Value != null && flagParameter.Value[0] == 0x4)
+			if (displayModificator.Value != null && displayModificator.Value[0] == 0x4)
 			{
 				return ElementType.String;
 			}
 
-			return (ElementType)deviceType;
+			return (ElementType)valueType;
 		}
 
 	}

@@ -26,7 +26,7 @@ namespace CommonMxCommunication.Services
 
         private const string PrgFileExtension = "prg";
 
-        private const string BuildInFirmwareFileExtension = "fw";
+        private const string BuiltInFirmwareFileExtension = "fw";
 
         private const string FirmwareProgramFileExtension = "exe";
 
@@ -170,7 +170,7 @@ namespace CommonMxCommunication.Services
                         ExtractArchiveEntry(entry, configurationDirectory);
                     }
 
-                    if (entry.FullName.EndsWith($".{BuildInFirmwareFileExtension}", StringComparison.OrdinalIgnoreCase))
+                    if (entry.FullName.EndsWith($".{BuiltInFirmwareFileExtension}", StringComparison.OrdinalIgnoreCase))
                     {
                         ExtractArchiveEntry(entry, firmwareDirectory);
                     }
@@ -223,7 +223,7 @@ namespace CommonMxCommunication.Services
         {
             // Deletes only top-level files ending in ".zip", matched with case; files the unpack
             // wrote next to the archive are kept.
-            var filesToDelete = Directory.GetFiles(temporaryFilesPath).Where(file => file.EndsWith($".{ArchiveFileExtension}")).Select(file => file);
+            var filesToDelete = Directory.GetFiles(temporaryFilesPath).Where(file => file.EndsWith($".{ArchiveFileExtension}"));
 
             foreach (var fileToDelete in filesToDelete)
             {

@@ -48,7 +48,7 @@ namespace CommonMxCommunication.Services
         /// <summary>
         /// Расширение файла файла прошивки
         /// </summary>
-        private const string BuildInFirmwareFileExtension = "fw";
+        private const string BuiltInFirmwareFileExtension = "fw";
 
         /// <summary>
         /// Расширение файла пакета прошивки
@@ -106,11 +106,9 @@ namespace CommonMxCommunication.Services
         {
             // A null DeviceCommunication, or one of another type, passes null to
             // IsAlgorithmSupportedByDevice, which then throws a NullReferenceException.
-            var package = IsAlgorithmSupportedByDevice(device.DeviceCommunication as MxDeviceCommunication)
+            return IsAlgorithmSupportedByDevice(device.DeviceCommunication as MxDeviceCommunication)
                 ? GetPackageToUpdateForSupportedAlgorithmDevice(device)
                 : await GetPackageToUpdateForNonSupportedAlgorithmDevice(device);
-
-            return package;
         }
 
         private static bool IsAlgorithmSupportedByDevice(MxDeviceCommunication communication)
@@ -185,16 +183,16 @@ namespace CommonMxCommunication.Services
 
             // Matches the folder named as the group, ignoring case, so group "1" does not match a
             // folder named "12".
-            var firmwareDeviceDirectoryPath = Directory.EnumerateDirectories(rootDirectoryPath).FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), deviceGroup, StringComparison.InvariantCultureIgnoreCase));
+            var groupDirectoryPath = Directory.EnumerateDirectories(rootDirectoryPath).FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), deviceGroup, StringComparison.InvariantCultureIgnoreCase));
 
-            if (string.IsNullOrEmpty(firmwareDeviceDirectoryPath))
+            if (string.IsNullOrEmpty(groupDirectoryPath))
             {
                 return null;
             }
 
             // Returns null when no subfolder is named "group.number", and callers treat that the
             // same as a missing device.
-            return Directory.EnumerateDirectories(firmwareDeviceDirectoryPath).FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), deviceGroupNum, StringComparison.InvariantCultureIgnoreCase));
+            return Directory.EnumerateDirectories(groupDirectoryPath).FirstOrDefault(dir => string.Equals(Path.GetFileName(dir), deviceGroupNum, StringComparison.InvariantCultureIgnoreCase));
         }
 
         private async Task<IPackage> GetPackageToUpdateForNonSupportedAlgorithmDevice(Device device)
@@ -228,7 +226,7 @@ namespace CommonMxCommunication.Services
 
                     // Uses Contains, so a name with ".fw" anywhere in it, not only at the end, is
                     // accepted.
-                    var deviceFwPackagePath = Directory.GetFiles(lastFolderPath).FirstOrDefault(file => file.Contains($".{BuildInFirmwareFileExtension}"));
+                    var deviceFwPackagePath = Directory.GetFiles(lastFolderPath).FirstOrDefault(file => file.Contains($".{BuiltInFirmwareFileExtension}"));
                     var devicePackageNupkgPath = Directory.GetFiles(lastFolderPath).FirstOrDefault(file => file.EndsWith($".{NugetPackageFileExtension}"));
 
                     if (string.IsNullOrEmpty(deviceFwPackagePath) || string.IsNullOrEmpty(devicePackageNupkgPath))
@@ -260,16 +258,14 @@ namespace CommonMxCommunication.Services
                 var number = ((MxDeviceCommunication) device.DeviceCommunication).AlgorithmGroup + "." + ((MxDeviceCommunication) device.DeviceCommunication).AlgorithmNumber;
                 var name = ((MxDeviceCommunication) device.DeviceCommunication).AlgorithmGroup;
 
-                var deviceInfoDataSupported = new DeviceInfoData(number, device.DeviceCommunication.Version, name);
-                return deviceInfoDataSupported;
+                return new DeviceInfoData(number, device.DeviceCommunication.Version, name);
             }
 
             // packageId may be null when no localized name matches; it is passed through as both
             // number and name.
             var packageId = await GetPackageIdByDeviceName(device.DeviceName);
 
-            var deviceInfoData = new DeviceInfoData(packageId, device.DeviceCommunication.Version, packageId);
-            return deviceInfoData;
+            return new DeviceInfoData(packageId, device.DeviceCommunication.Version, packageId);
         }
 
         private async Task<string> GetPackageIdByDeviceName(string deviceName)

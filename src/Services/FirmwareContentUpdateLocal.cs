@@ -46,7 +46,7 @@ namespace CommonMxCommunication.Services
 
         #endregion
 
-        #region Builder / destructor
+        #region Constructor
 
         internal FirmwareContentUpdateLocal(string displayedDeviceName, string deviceInnerName, string algorithmGroup,
             string algorithmNumber)
@@ -179,7 +179,7 @@ namespace CommonMxCommunication.Services
             var firmwaresDict = new Dictionary<string, List<IFirmwareContent>>();
             // Each version subfolder must hold a descriptor named "<inner
             // name>.<group>.<number>.json". Subfolders without it are skipped.
-            string jsonFileName = $"{_deviceInnerName}.{_algorithmGroup}.{_algorithmNumber}.json";
+            string jsonFileName = $"{_deviceInnerName}.{_algorithmGroup}.{_algorithmNumber}.{FirmwarePathFileExtension}";
 
             foreach (var subdir in Directory.EnumerateDirectories(deviceDirectory))
             {
@@ -224,17 +224,17 @@ namespace CommonMxCommunication.Services
                     continue;
                 }
 
-                var versions =
+                var versionDirectories =
                     Directory.EnumerateDirectories(devicePath).OrderBy(dir => dir);
-                foreach (var version in versions)
+                foreach (var versionDirectory in versionDirectories)
                 {
                     // Can be null when a version folder has no ".fw" file. The entry is still
                     // added, with a null path.
                     var deviceFirmwarePath =
-                        Directory.GetFiles(version).FirstOrDefault(file => file.Contains($".{FirmwareFileExtension}"));
+                        Directory.GetFiles(versionDirectory).FirstOrDefault(file => file.Contains($".{FirmwareFileExtension}"));
                     // Strips the "<device name>." prefix. Folder names are compared
                     // case-sensitively here, unlike the lookup above.
-                    var firmwareVersion = version.Split(Path.DirectorySeparatorChar).Last().Replace(deviceName + ".", "");
+                    var firmwareVersion = versionDirectory.Split(Path.DirectorySeparatorChar).Last().Replace(deviceName + ".", "");
                     // Throws if the same version appears under two vendor folders.
                     firmwaresDict.Add(firmwareVersion, new List<IFirmwareContent>
                     {
@@ -275,12 +275,12 @@ namespace CommonMxCommunication.Services
                         continue;
                     }
 
-                    var versions =
+                    var versionDirectories =
                         Directory.EnumerateDirectories(devicePath).OrderBy(dir => dir);
-                    foreach (var version in versions)
+                    foreach (var versionDirectory in versionDirectories)
                     {
                         var packageFilePath =
-                            Directory.GetFiles(version)
+                            Directory.GetFiles(versionDirectory)
                                 .FirstOrDefault(file => file.Contains($".{NugetPackageFileExtension}"));
                         if (string.IsNullOrEmpty(packageFilePath))
                         {
@@ -319,11 +319,11 @@ namespace CommonMxCommunication.Services
         /// </summary>
         private static string GetInvariantCultureDeviceName(string deviceName)
         {
-            string findedInvariantDeviceName;
+            string foundInvariantDeviceName;
 
             if (DevicesMatchingParser.DevicesNames != null)
             {
-                findedInvariantDeviceName =
+                foundInvariantDeviceName =
                     DevicesMatchingParser.DevicesNames
                         .Where(name => name.LocalizedName == deviceName)
                         .Select(name => name.Name)
@@ -347,7 +347,7 @@ namespace CommonMxCommunication.Services
                 var filePath = Directory.EnumerateFiles(dirs.Last()).FirstOrDefault(file => Path.GetFileName(file).Contains("ru"));
 
                 var deviceLocalizedNames = DevicesMatchingParser.GetDevicesDeviceLocalizedNames(filePath);
-                findedInvariantDeviceName =
+                foundInvariantDeviceName =
                     deviceLocalizedNames
                         .Where(name => name.LocalizedName == deviceName)
                         .Select(name => name.Name)
@@ -355,7 +355,7 @@ namespace CommonMxCommunication.Services
             }
 
             // Can be null when no entry matches the localized name.
-            return findedInvariantDeviceName;
+            return foundInvariantDeviceName;
         }
 
         #endregion

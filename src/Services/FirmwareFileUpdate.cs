@@ -32,12 +32,12 @@ namespace CommonMxCommunication.Services
         /// The write goes to this address first, and on any failure it is repeated at the extended
         /// address.
         /// </summary>
-        private const ushort FirmWareFileAddress = 0x90;
-        private const ushort FirmWareFileAddressExtended = 0x8000;
+        private const ushort FirmwareFileAddress = 0x90;
+        private const ushort FirmwareFileAddressExtended = 0x8000;
         private readonly IFirmwareLoader _firmwareLoader;
         #endregion
 
-        #region Builder / destructor
+        #region Constructor
 
         public FirmwareFileUpdate(MxDeviceCommunication mxDeviceCommunication, IFirmwareLoader firmwareLoader)
         {
@@ -65,7 +65,7 @@ namespace CommonMxCommunication.Services
                 return await UpdateFirmwareByFirmwareProgramFile(filePath, progress);
             }
 
-            return await UpdateFirmwareByBuildInFirmwareFile(filePath, progress);
+            return await UpdateFirmwareByBuiltInFirmwareFile(filePath, progress);
         }
         #endregion
 
@@ -97,7 +97,7 @@ namespace CommonMxCommunication.Services
             return await _firmwareLoader.UpdateFirmware(filePath, progress);
         }
 
-        private async Task<bool> UpdateFirmwareByBuildInFirmwareFile(string filePath,
+        private async Task<bool> UpdateFirmwareByBuiltInFirmwareFile(string filePath,
             IProgress<int> progress = null)
         {
             var firmwareFileData = File.ReadAllBytes(filePath);
@@ -138,11 +138,11 @@ namespace CommonMxCommunication.Services
 
 
                 try {
-                   await master.WriteCryptedFileAsync(_mxDeviceCommunication.ModbusAddress, (ushort)FirmWareFileAddress,
+                   await master.WriteCryptedFileAsync(_mxDeviceCommunication.ModbusAddress, FirmwareFileAddress,
                     encryptedData, progress: progressReporter);
                 }
                 catch (Exception) {
-                    await master.WriteCryptedFileAsync(_mxDeviceCommunication.ModbusAddress, (ushort)FirmWareFileAddressExtended,
+                    await master.WriteCryptedFileAsync(_mxDeviceCommunication.ModbusAddress, FirmwareFileAddressExtended,
                         encryptedData, progress: progressReporter);
                 }                
             }

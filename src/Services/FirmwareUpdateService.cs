@@ -47,7 +47,7 @@ namespace CommonMxCommunication.Services
 
         #endregion
 
-        #region Builder / destructor
+        #region Constructor
 
         public FirmwareUpdateService(MxDeviceCommunication communication)
         {
@@ -92,10 +92,8 @@ namespace CommonMxCommunication.Services
 
                     // The cast throws if SelectedFirmware is another IFirmwareContent type. With no
                     // selection, the file path taken above from the newest catalog entry is used.
-                    var filePath = Path.Combine(vendorPath,
+                    FileFirmwareUpdate.FilePath = Path.Combine(vendorPath,
                         ((FirmwareContentFile) ContentFirmwareUpdate.SelectedFirmware)?.FilePath ?? FileFirmwareUpdate.FilePath);
-
-                    FileFirmwareUpdate.FilePath = filePath;
                 }
             }
             return await _firmwareFileUpdate.Value.UpdateFirmware(FileFirmwareUpdate.FilePath, progress);

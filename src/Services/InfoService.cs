@@ -60,7 +60,7 @@ namespace CommonMxCommunication.Services
         /// <summary>
         /// Коллекция основных параметров устройства, которые будут отображаться пользователю.
         /// </summary>
-        private static readonly Dictionary<string, (string, BaseSimpleTypeConverter)> DeviceInfoesToUserFriendly = new Dictionary<string, (string, BaseSimpleTypeConverter)>
+        private static readonly Dictionary<string, (string, BaseSimpleTypeConverter)> DeviceInfosToUserFriendly = new Dictionary<string, (string, BaseSimpleTypeConverter)>
         {
             {"Device name", (Resources.DeviceNameInfo, null)},
             {"Software version", (Resources.SoftwareVersionInfo, null)},
@@ -156,7 +156,7 @@ namespace CommonMxCommunication.Services
                 // the first data row.
                 parser.ReadLine();
 
-                var parser41 = new StatusFileFiledsParserVersion41(DeviceInfoesToUserFriendly);
+                var parser41 = new StatusFileFiledsParserVersion41(DeviceInfosToUserFriendly);
                 var rows = new List<string[]>();
                 // Exactly four rows are taken as the header block; if the file ends early
                 // ReadFields returns null for the missing rows.
@@ -171,8 +171,7 @@ namespace CommonMxCommunication.Services
                 // file holds only the header block.
                 while (!parser.EndOfData)
                 {
-                    string[] currentRow = parser.ReadFields();
-                    fields?.Add(currentRow);
+                    fields?.Add(parser.ReadFields());
                 }
 
                 var additionalData = parser41.ParseData(fields, _mxDeviceCommunication.CurrentDevice).Select(p => new Tuple<string, string, string>(p.Item1, p.Item2, p.Item3));

@@ -37,7 +37,7 @@ namespace CommonMxCommunication.Services
         /// <summary>
         /// Таблица ASCII кода для пароля.
         /// </summary>
-        private const int PasswordAsciiTable = 1251;
+        private const int PasswordCodePage = 1251;
 
         /// <summary>
         /// Объект коммуникации с устройством.
@@ -81,7 +81,7 @@ namespace CommonMxCommunication.Services
                     var master = await _mxDeviceCommunication.GetModbusMaster();
                     // The new password is encoded with code page 1251 and encrypted with the old
                     // password, so the device can decrypt it with the key it already knows.
-                    var data = CryptoHelper.Encrypt(Encoding.GetEncoding(PasswordAsciiTable).GetBytes(newPassword), oldPassword, PaddingMode.None);
+                    var data = CryptoHelper.Encrypt(Encoding.GetEncoding(PasswordCodePage).GetBytes(newPassword), oldPassword, PaddingMode.None);
                     await master.WriteCryptedFileAsync(_mxDeviceCommunication.ModbusAddress, PasswordFileAddress, data);
                     // The session password changes only after the write succeeds, so a failed
                     // write keeps the old key in use.

@@ -58,10 +58,10 @@ namespace CommonMxCommunication.Services
         /// The byte order and word order rows are always added after the given entries, so they
         /// come last in ProtocolInformation.
         /// </summary>
-        internal ProtocolInfoService(IReadOnlyList<Tuple<string, string>> infoes)
+        internal ProtocolInfoService(IReadOnlyList<Tuple<string, string>> protocolInfos)
         {
             _baseProtocolInfo = new List<Tuple<string, string>>();
-            _baseProtocolInfo.AddRange(infoes);
+            _baseProtocolInfo.AddRange(protocolInfos);
             _baseProtocolInfo.Add(new Tuple<string, string>(Resources.ProtocolByteOrderTitle, Resources.ProtocolBigEndianByteOrder));
             _baseProtocolInfo.Add(new Tuple<string, string>(Resources.ProtocolWordOrderTitle, Resources.ProtocolLittleEndianWordOrder));
         }

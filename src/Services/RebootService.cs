@@ -82,7 +82,7 @@ namespace CommonMxCommunication.Services
                     // the link times out.
                     master.Transport.ReadTimeout = Timeout;
                     master.Transport.WriteTimeout = Timeout;
-                    await WriteRecordTask(master, _mxDeviceCommunication.ModbusAddress);
+                    await WriteRebootMessage(master, _mxDeviceCommunication.ModbusAddress);
                 }
                 finally
                 {
@@ -106,7 +106,7 @@ namespace CommonMxCommunication.Services
         /// </summary>
         /// <param name="master">Объект мастер.</param>
         /// <param name="slaveAddress">Адрес устройства.</param>
-        private async Task WriteRecordTask(ModbusMaster master, byte slaveAddress)
+        private async Task WriteRebootMessage(ModbusMaster master, byte slaveAddress)
         {
             try
             {

@@ -71,7 +71,7 @@ namespace CommonMxCommunication.Services
         {
             // The register comes from the modifier with header 3; if the node has none, the
             // address stays 0.
-            var regNum = node.Modificators.FirstOrDefault(mod => mod.Header == 3);
+            var regNum = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.InitData);
             return regNum.Value == null
                 ? (ushort)0 : Convert.ToUInt16(new UnsignedModbusConverter(regNum.Size).Convert(regNum.Value, false));
         }

@@ -114,12 +114,12 @@ namespace CommonMxCommunication.Services
             // The template child nodes must be in a fixed order: read at 0, write at 1, trigger at
             // 2, time zone at 3.
             _timeWriteAddress = GetRegister(node.Children[TimeWriteNodeContainerPosition]);
-            _timeWriteValueSize = (int)node.Children[TimeWriteNodeContainerPosition].Property.ValueSize;
+            _timeWriteValueSize = node.Children[TimeWriteNodeContainerPosition].Property.ValueSize;
             _timeReadAddress = GetRegister(node.Children[TimeReadNodeContainerPosition]);
-            _timeReadValueSize = (int)node.Children[TimeReadNodeContainerPosition].Property.ValueSize;
+            _timeReadValueSize = node.Children[TimeReadNodeContainerPosition].Property.ValueSize;
             _triggerAddress = GetRegister(node.Children[TriggerNodeContainerPosition]);
             _timeZoneAddress = GetRegister(node.Children[TimeZoneNodeContainerPosition]);
-            _timeZoneValueSize = (int)node.Children[TimeZoneNodeContainerPosition].Property.ValueSize;
+            _timeZoneValueSize = node.Children[TimeZoneNodeContainerPosition].Property.ValueSize;
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace CommonMxCommunication.Services
         {
             // Same rule as in the sniffer service: the modifier with header 3 gives the address,
             // and 0 is used when it has no value.
-            var regNum = node.Modificators.FirstOrDefault(mod => mod.Header == 3);
+            var regNum = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.InitData);
             return regNum.Value == null
                 ? (ushort)0 : Convert.ToUInt16(new UnsignedModbusConverter(regNum.Size).Convert(regNum.Value, false));
         }
@@ -195,7 +195,7 @@ namespace CommonMxCommunication.Services
         #endregion
         public string Name => nameof(TimeService);
 
-        internal async Task<TimeZoneInfo> GetTimeZoneShift(ModbusMaster master, byte slaveAddress)
+        internal async Task<TimeZoneInfo> GetTimeZone(ModbusMaster master, byte slaveAddress)
         {
             var converter = new TimeZoneConverter(_timeZoneValueSize);
             var regs = await master.ReadHoldingRegistersAsync(slaveAddress,

@@ -6,6 +6,7 @@ using Jalmenex.Common.Tools.Logging;
 using CommonMxCommunication.Communications;
 using CommonMxCommunication.Converters;
 using CommonMxCommunication.DeviceStructs;
+using CommonMxCommunication.DeviceStructs.Gateway;
 using CommonMxCommunication.ExtensionMethods;
 using CommonMxCommunication.Helpers;
 using CommonMxCommunication.Strategies.Auxiliary;
@@ -25,7 +26,7 @@ namespace CommonMxCommunication.Services
         /// <summary>
         /// Delay in milliseconds passed to Task.Delay before Modbus requests.
         /// </summary>
-        private const int Timeout = 10;
+        private const int RequestDelay = 10;
 
         [DataMember]
         private MxDeviceCommunication _mxDeviceCommunication;
@@ -60,13 +61,13 @@ namespace CommonMxCommunication.Services
         public UniversalGatewayService(MxProtocolDevice device, MxDeviceCommunication mxDeviceCommunication, Node node)
         {
             _mxDeviceCommunication = mxDeviceCommunication;
-            GetNetworkContainers(device);
+            InitializeMasterMasks(device);
             // Each search walks the whole tree but does not descend below a matching node. If a
             // uid is never found, its address and size stay 0.
-            SetAddressByUid(node, 0x0A92);
-            SetAddressByUid(node, 0x0A72);
-            SetValueSizeByUid(node, 0x0A92);
-            SetValueSizeByUid(node, 0x0A72);
+            SetAddressByUid(node, UniversalGatewaySettingsUID.ModeSetting);
+            SetAddressByUid(node, UniversalGatewaySettingsUID.Routes);
+            SetValueSizeByUid(node, UniversalGatewaySettingsUID.ModeSetting);
+            SetValueSizeByUid(node, UniversalGatewaySettingsUID.Routes);
             // Only language modificators whose low nibble matches a supported modificator are
             // kept. They are sorted ascending and passed to every StringConverter for the routing
             // records.
@@ -77,7 +78,7 @@ namespace CommonMxCommunication.Services
                 .ToArray();
         }
 
-        private void GetNetworkContainers(MxProtocolDevice device)
+        private void InitializeMasterMasks(MxProtocolDevice device)
         {
             // The masks are computed once here, and UartMasterMask and EthernetMasterMask return
             // these stored values.
@@ -91,10 +92,10 @@ namespace CommonMxCommunication.Services
             {
                 switch (uid)
                 {
-                    case 0x0A72:
+                    case UniversalGatewaySettingsUID.Routes:
                         _RoutingTableAddress = GetRegister(node);
                         break;
-                    case 0x0A92:
+                    case UniversalGatewaySettingsUID.ModeSetting:
                         _RS485ModeAddress = GetRegister(node);
                         break;
                 }
@@ -113,11 +114,11 @@ namespace CommonMxCommunication.Services
             {
                 switch (uid)
                 {
-                    case 0x0A72:
-                        _RoutingTableRecordValueSize = (int)node.Property.ValueSize;
+                    case UniversalGatewaySettingsUID.Routes:
+                        _RoutingTableRecordValueSize = node.Property.ValueSize;
                         break;
-                    case 0x0A92:
-                        _RS485ModeValueSize = (int)node.Property.ValueSize;
+                    case UniversalGatewaySettingsUID.ModeSetting:
+                        _RS485ModeValueSize = node.Property.ValueSize;
                         break;
                 }
             }
@@ -131,14 +132,14 @@ namespace CommonMxCommunication.Services
         }
         private static ushort GetRegister(Node node)
         {
-            var modificator = node.Modificators.FirstOrDefault(mod => mod.Header == 0x03);
+            var modificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.InitData);
             // A modificator without a value yields register 0.
             if (modificator.Value == null)
             {
                 return 0;
             }
-            var matrixModbusConverter = new UnsignedModbusConverter(modificator.Size);
-            return  Convert.ToUInt16(matrixModbusConverter.Convert(modificator.Value, false));
+            var converter = new UnsignedModbusConverter(modificator.Size);
+            return  Convert.ToUInt16(converter.Convert(modificator.Value, false));
         }
 
         public async Task SetMasterConfiguration(ushort mode)
@@ -148,9 +149,8 @@ namespace CommonMxCommunication.Services
                 // The master is released on every path, so the next operation can acquire it.
                 try
                 {
-                    var task = _mxDeviceCommunication.GetModbusMaster();
-                    var master = await task;
-                    await SetRs485ModeTask(master, _mxDeviceCommunication.ModbusAddress, (ushort)mode);
+                    var master = await _mxDeviceCommunication.GetModbusMaster();
+                    await SetRs485ModeTask(master, _mxDeviceCommunication.ModbusAddress, mode);
                 }
                 finally
                 {
@@ -188,11 +188,10 @@ namespace CommonMxCommunication.Services
             {
                 try
                 {
-                    var task = _mxDeviceCommunication.GetModbusMaster();
-                    var master = await task;
+                    var master = await _mxDeviceCommunication.GetModbusMaster();
                     // Together with the delay inside WriteRecordTask, this gives two 10 ms pauses
                     // before the write request.
-                    await Task.Delay(Timeout);
+                    await Task.Delay(RequestDelay);
                     await WriteRecordTask(master, _mxDeviceCommunication.ModbusAddress, record, recordIndex);
                 }
                 finally
@@ -216,13 +215,13 @@ namespace CommonMxCommunication.Services
             try
             {
                 var converter = new StringConverter(_RoutingTableRecordValueSize, _loc);
-                var recordRaw = (byte[])converter.ConvertBack(record);
+                var recordRaw = converter.ConvertBack(record);
                 // Each record takes _RoutingTableRecordValueSize bytes and each Modbus register
                 // holds 2 bytes, so the offset is bytes × index / 2. For example, base 100, size
                 // 32 and index 3 give 100 + 96 / 2 = 148. Convert.ToUInt16 throws above 65535, and
                 // the catch below reports that as a writing error.
                 ushort recordAddress = Convert.ToUInt16(_RoutingTableAddress + _RoutingTableRecordValueSize * recordIndex / 2);
-                await Task.Delay(Timeout);
+                await Task.Delay(RequestDelay);
                 await master.WriteMultipleRegistersAsync(slaveAddress, recordAddress, recordRaw.ToModbusUshorts());
             }
             catch (Exception)
@@ -240,11 +239,10 @@ namespace CommonMxCommunication.Services
             {
                 try
                 {
-                    var task = _mxDeviceCommunication.GetModbusMaster();
-                    var master = await task;
+                    var master = await _mxDeviceCommunication.GetModbusMaster();
                     // Together with the delay inside ReadRecordTask, this gives two 10 ms pauses
                     // before the read request.
-                    await Task.Delay(Timeout);
+                    await Task.Delay(RequestDelay);
                     return await ReadRecordTask(master, _mxDeviceCommunication.ModbusAddress, recordIndex);
                 }
                 finally
@@ -270,7 +268,7 @@ namespace CommonMxCommunication.Services
                 var converter = new StringConverter(_RoutingTableRecordValueSize, _loc);
                 var recordAddress =
                     Convert.ToUInt16(_RoutingTableAddress + _RoutingTableRecordValueSize * recordIndex / 2);
-                await Task.Delay(Timeout);
+                await Task.Delay(RequestDelay);
                 // The register count is the byte size halved with integer division, so a 32-byte
                 // record reads 16 registers.
                 var result = await master.ReadHoldingRegistersAsync(slaveAddress,
