@@ -30,7 +30,7 @@ namespace CommonMxCommunication.Communications
                 // The value is stored even when out of range; IsValid and the error text report it
                 // rather than rejecting it.
                 _value = value;
-                if (ValidateAddressRange(value))
+                if (IsInRange(value))
                 {
                     IsValid = true;
                     _error = string.Empty;
@@ -56,7 +56,7 @@ namespace CommonMxCommunication.Communications
             Value = !string.IsNullOrEmpty(Settings.Default.AutoDetectionProtocolReadWriteTimeout) ? int.Parse(Settings.Default.AutoDetectionProtocolReadWriteTimeout) : Min;
         }
 
-        private bool ValidateAddressRange(int value)
+        private bool IsInRange(int value)
         {
             if (value < Min)
             {

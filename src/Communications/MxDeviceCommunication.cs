@@ -178,7 +178,7 @@ namespace CommonMxCommunication.Communications
                 // Runs before the identity checks so that an empty inner name is filled from the
                 // device, while a name already set is never replaced.
                 UpdateEmptyDeviceParameters(deviceParametersData);
-                if (IfAlgorithmSupported())
+                if (IsAlgorithmSupported())
                 {
                     // The identity hash is built from the values reported by the device, not from
                     // the stored ones, and only when an algorithm group is configured; otherwise
@@ -188,7 +188,7 @@ namespace CommonMxCommunication.Communications
                 // A configured algorithm group selects the stricter identity check by algorithm;
                 // without one, the device is identified only by factory number or by comparing its
                 // full configuration.
-                var status = IfAlgorithmSupported() ? await CheckSupportedAlgorithmDevice(master, deviceParametersData) : await CheckNonSupportedAlgorithmDevice(master, deviceParametersData);
+                var status = IsAlgorithmSupported() ? await CheckSupportedAlgorithmDevice(master, deviceParametersData) : await CheckNonSupportedAlgorithmDevice(master, deviceParametersData);
                 return status;
             }
             catch (Exception)
@@ -315,9 +315,9 @@ namespace CommonMxCommunication.Communications
             var failedOutOfRange = new List<Parameter>();
             // The parameters are materialised, unless already a list, because the disconnect
             // branches enumerate them a second time with Except.
-            var enumerableParams = parameters as IList<Parameter> ?? parameters.ToList();
+            var parameterList = parameters as IList<Parameter> ?? parameters.ToList();
             string message = string.Empty;
-            foreach (var parameter in enumerableParams)
+            foreach (var parameter in parameterList)
             {
                 var mxParameterCom = (ParameterCommunication)parameter.CommunicationParameters;
                 try
@@ -340,14 +340,14 @@ namespace CommonMxCommunication.Communications
                     // those after it, is marked failed and the loop stops. Parameters already out of
                     // range stay in both the out-of-range list and the failed list, since only
                     // successful and failed ones are excluded.
-                    failed.AddRange(enumerableParams.Except(successful).Except(failed));
+                    failed.AddRange(parameterList.Except(successful).Except(failed));
                     message = String.Format(Local.ReadParamsDisconnectError, Base.AppTitleMessage);
                     break;
                 }
                 catch (System.IO.IOException e)
                 {
                     JalmenexLogging.LogErrorException(type, method, parameter.Name, e, mxParameterCom.ToString());
-                    failed.AddRange(enumerableParams.Except(successful).Except(failed));
+                    failed.AddRange(parameterList.Except(successful).Except(failed));
                     message = String.Format(Local.ReadParamsDisconnectError, Base.AppTitleMessage);
                     break;
                 }
@@ -389,7 +389,7 @@ namespace CommonMxCommunication.Communications
             var sw = new System.Diagnostics.Stopwatch();
             sw.Start();
             JalmenexLogging.LogMethodStartingFinished(type, method, string.Empty);
-            var sucessful = new List<Parameter>();
+            var successful = new List<Parameter>();
             var failed = new List<Parameter>();
             string message = string.Empty;
             try
@@ -406,7 +406,7 @@ namespace CommonMxCommunication.Communications
                         // The changed flag is cleared only after the register write returns, so a
                         // parameter that failed keeps its pending change.
                         parameter.IsChanged = false;
-                        sucessful.Add(parameter);
+                        successful.Add(parameter);
                     }
                     catch (InvalidOperationException e)
                     {
@@ -414,14 +414,14 @@ namespace CommonMxCommunication.Communications
                         // On a disconnect, every parameter not yet written, including the current
                         // one, is appended to the failures already collected, and writing stops. A
                         // parameter that timed out earlier is already in failed and is not added again.
-                        failed = failed.Concat(parametersList.Except(sucessful).Except(failed)).ToList();
+                        failed = failed.Concat(parametersList.Except(successful).Except(failed)).ToList();
                         message = String.Format(Local.WriteParamsDisconnectError, Base.AppTitleMessage);
                         break;
                     }
                     catch (System.IO.IOException e)
                     {
                         JalmenexLogging.LogErrorException(type, method, parameter.Name, e, mxParameterCom.ToString());
-                        failed = failed.Concat(parametersList.Except(sucessful).Except(failed)).ToList();
+                        failed = failed.Concat(parametersList.Except(successful).Except(failed)).ToList();
                         message = String.Format(Local.WriteParamsDisconnectError, Base.AppTitleMessage);
                         break;
                     }
@@ -440,11 +440,11 @@ namespace CommonMxCommunication.Communications
                     }
                 }
                 if (!failed.Any())
-                    return new ReadWriteResult(sucessful);
-                return sucessful.Any()
-                    ? new ReadWriteResult(sucessful, failed, ReadWriteStatus.ReadPartialStatus,
+                    return new ReadWriteResult(successful);
+                return successful.Any()
+                    ? new ReadWriteResult(successful, failed, ReadWriteStatus.ReadPartialStatus,
                         message)
-                    : new ReadWriteResult(sucessful, failed, ReadWriteStatus.ReadFailedStatus, message);
+                    : new ReadWriteResult(successful, failed, ReadWriteStatus.ReadFailedStatus, message);
             }
             finally
             {
@@ -523,7 +523,7 @@ namespace CommonMxCommunication.Communications
                 AvailableServices[nameof(ICalibrationService)] = new CalibrationService();
         }
 
-        private bool IfAlgorithmSupported()
+        private bool IsAlgorithmSupported()
         {
             // An algorithm counts as supported only when a group is set; the name and number alone
             // are not checked.

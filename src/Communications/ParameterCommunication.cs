@@ -67,8 +67,8 @@ namespace CommonMxCommunication.Communications
                 return;
             // Encodes to raw bytes, then packs them into 16-bit Modbus words for a single
             // multi-register write.
-            var uValue = _converter.ConvertBack(value).ToModbusUshorts();
-            await master.WriteMultipleRegistersAsync(slaveAddress, _modbusRegistry.Value, uValue);
+            var registers = _converter.ConvertBack(value).ToModbusUshorts();
+            await master.WriteMultipleRegistersAsync(slaveAddress, _modbusRegistry.Value, registers);
         }
 
         /// <summary>
@@ -81,8 +81,8 @@ namespace CommonMxCommunication.Communications
                 return oldValue;
 
             // Reads exactly WordsLength holding registers starting at the parameter's register.
-            ushort[] uValue = await master.ReadHoldingRegistersAsync(slaveAddress, _modbusRegistry.Value, _wordsLength);
-            var bytes = uValue.FromModbusUshorts();
+            ushort[] registers = await master.ReadHoldingRegistersAsync(slaveAddress, _modbusRegistry.Value, _wordsLength);
+            var bytes = registers.FromModbusUshorts();
             // The converter merges the raw bytes into oldValue instead of returning a bare decoded
             // value.
             return _converter.Update(bytes, oldValue);

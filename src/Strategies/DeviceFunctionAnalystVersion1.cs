@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CommonMxCommunication.Communications;
 using CommonMxCommunication.DeviceStructs;
+using CommonMxCommunication.DeviceStructs.Sniffer;
 using CommonMxCommunication.Interfaces;
 using CommonMxCommunication.Interfaces.Auxiliary;
 using CommonMxCommunication.Services;
@@ -35,9 +36,9 @@ namespace CommonMxCommunication.Strategies
         {
             // Always registered, even when the device offers no protocol tags.
             communication.AvailableServices[typeof(IProtocolInfoService).Name] = CreateProtocolInfoService(device.DeviceContainers);
-            bool isTimeServiceNotFound = false;
-            bool isArchiveServiceNotFount = false;
-            bool isDeviceInfoContainerServiceNotFound = false;
+            bool isTimeServiceFound = false;
+            bool isArchiveServiceFound = false;
+            bool isDeviceInfoContainerServiceFound = false;
 
             // An exception from one folder adds a warning and moves on, so one bad folder does not
             // stop the others.
@@ -45,16 +46,16 @@ namespace CommonMxCommunication.Strategies
             {
                 try
                 {
-                    if (node.Property.FullValue == 0x001E)
+                    if (node.Property.FullValue == ContainersId.Time)
                     {
                         communication.AvailableServices[typeof(ITimeService).Name] = new TimeService(communication, node);
-                        isTimeServiceNotFound = true;
+                        isTimeServiceFound = true;
                     }
 
-                    if (node.Property.FullValue == 0x0020)
+                    if (node.Property.FullValue == ContainersId.Archive)
                     {
                         communication.AvailableServices[typeof(IArchiveService).Name] = new ArchiveService(communication, _archiveParser);
-                        isArchiveServiceNotFount = true;
+                        isArchiveServiceFound = true;
                     }
 
                     // The info folder holds the module name; the SNMP folder holds the enterprise number.
@@ -62,14 +63,14 @@ namespace CommonMxCommunication.Strategies
                     {
                         var snmpFolder = device.AllNodesFlatten.First(folder => folder.IsFolder && folder.Children.Any(child => child.UID == 0x125E00));
                         communication.AvailableServices[typeof(IDeviceInfoContainerService).Name] = new DeviceInfoContainerService(node, snmpFolder);
-                        isDeviceInfoContainerServiceNotFound = true;
+                        isDeviceInfoContainerServiceFound = true;
                     }
 
                     // The gateway is skipped when the folder has a modifier with header 0 whose
                     // first value byte is 4.
-                    if (node.Property.FullValue == 0x1104)
+                    if (node.Property.FullValue == ContainersId.UniversalGateway)
                     {
-                        if(node.Modificators.Any(modificator => modificator.Header == 0x00
+                        if(node.Modificators.Any(modificator => modificator.Header == (byte)ModificatorHeader.Access
                             && modificator.Value != null && modificator.Value.Length > 0
                             && modificator.Value[0] == 0x04 )) continue;
 
@@ -83,15 +84,15 @@ namespace CommonMxCommunication.Strategies
                 }
             }
 
-            if (!isTimeServiceNotFound)
+            if (!isTimeServiceFound)
                 JalmenexLogging.LogInfoMessage(typeof(DeviceFunctionAnalystVersion1), nameof(ServiceAnalysys), string.Empty,
                     Resources.ConfigurationProtocol_TimeServiceNotFound);
 
-            if (!isArchiveServiceNotFount)
+            if (!isArchiveServiceFound)
                 JalmenexLogging.LogInfoMessage(typeof(DeviceFunctionAnalystVersion1), nameof(ServiceAnalysys), string.Empty,
                     Resources.ConfigurationProtocol_ArchiveServiceNotFound);
 
-            if (!isDeviceInfoContainerServiceNotFound)
+            if (!isDeviceInfoContainerServiceFound)
                 JalmenexLogging.LogInfoMessage(typeof(DeviceFunctionAnalystVersion1), nameof(ServiceAnalysys), string.Empty,
                     Resources.ConfigurationProtocol_DeviceInfoContainerServiceNotFound);
         }
@@ -104,7 +105,7 @@ namespace CommonMxCommunication.Strategies
                 {
                     // The sniffer is keyed by nameof, which gives the same string as
                     // typeof(...).Name used for the other services.
-                    if (node.UID == 0x0012EF00)
+                    if (node.UID == SnifferSettingsUid.Sniffer)
                     {
                         communication.AvailableServices[nameof(ISnifferService)] = new SnifferService(communication, node);
                     }
@@ -123,7 +124,7 @@ namespace CommonMxCommunication.Strategies
 
             var containerIds = deviceContainers as IList<int> ?? deviceContainers.ToList();
             // ModbusTcp is listed only when both containers are present.
-            if (containerIds.Contains(0x0190) && containerIds.Contains(0x1100))
+            if (containerIds.Contains(ContainersId.ModbusSlave) && containerIds.Contains(ContainersId.UnmTcp))
             {
                 containerTags.Add(new Tuple<string, string>
                     (Resources.Protocol, Resources.ModbusTcp));

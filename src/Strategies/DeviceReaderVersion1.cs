@@ -10,8 +10,8 @@ using Jalmenex.Configurer.Localization.Properties;
 namespace CommonMxCommunication.Strategies
 {
     /// <summary>
-    /// Stateful: ReadStorageContainerVersion and the container ids rely on _containers set by the
-    /// last GetMxRawDevice call, so one instance must not be shared between programs read at once.
+    /// Stateful: the container ids rely on _containers set by the last GetMxRawDevice call, so one
+    /// instance must not be shared between programs read at once.
     /// </summary>
     internal class DeviceReaderVersion1 : IDeviceProgramReaderStrategy
     {

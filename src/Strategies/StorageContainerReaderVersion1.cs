@@ -53,9 +53,9 @@ namespace CommonMxCommunication.Strategies
 			// The node area starts with a 16-bit size word; descriptors follow right after it.
 			// Example: NodeOffset 100, size 300, header at 500 gives descriptors at 100 + 2 + 300
 			// + 500 = 902.
-			var offset = BitConverter.ToInt16(storageContainer.Skip((int)_header.NodeOffset + headerPosition).Take(2).ToArray(), 0);
+			var nodesAreaSize = BitConverter.ToInt16(storageContainer.Skip((int)_header.NodeOffset + headerPosition).Take(2).ToArray(), 0);
 
-			var descriptorOffset = _header.NodeOffset + 2 + offset + headerPosition;
+			var descriptorOffset = _header.NodeOffset + 2 + nodesAreaSize + headerPosition;
 
 			_descriptors = _descriptorReader.ReadContainerDescriptor(storageContainer, (int)descriptorOffset);
 

@@ -58,7 +58,7 @@ namespace CommonMxCommunication.Strategies
 					RoutesCount = routesCount
 				});
 
-				foreach (Node child in node.Children.Where(child => !child.Modificators.Any(value => value.Header == ModificatorHeaders.Value)))
+				foreach (Node child in node.Children.Where(child => !child.Modificators.Any(modificator => modificator.Header == ModificatorHeaders.Value)))
 				{
 					SetOption(child, additionalStatuses, new UniversalGatewayRouteOption());
 				}
@@ -91,9 +91,9 @@ namespace CommonMxCommunication.Strategies
 				SetOption(node, additionalStatuses, new ArchiveVolumeOption());
 			}
 
-			// FullValue 30 is matched directly rather than through a helper, and
-			// TimeSettingsOption is added without SetOption's error capture.
-			if (node.Property.FullValue == 30)
+			// The time folder is matched by its container id, and TimeSettingsOption is added without
+			// SetOption's error capture.
+			if (node.Property.FullValue == ContainersId.Time)
 			{
 				node.Options.Add(new TimeSettingsOption());
 			}
@@ -127,12 +127,12 @@ namespace CommonMxCommunication.Strategies
 		/// </summary>
 		private static int GetUniversalGatewayRoutesCount(Node node)
 		{
-			int childrenCount = node.Children.Count(
+			int valueChildrenCount = node.Children.Count(
 				child => child.Modificators.Any(
-					value => value.Header == ModificatorHeaders.Value));
+					modificator => modificator.Header == ModificatorHeaders.Value));
 
 
-			return node.Children.Count - childrenCount;
+			return node.Children.Count - valueChildrenCount;
 		}
 
 		private static bool IsNeedToSetNetworkCommunicationConfigurationOption(Node node)

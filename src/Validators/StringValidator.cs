@@ -30,16 +30,16 @@ namespace CommonMxCommunication.Validators
         public bool Validate(object value)
         {
             // Any non-string value, including null, fails as wrong format before the length check.
-            var tmpValue = value as string;
+            var stringValue = value as string;
 
-            if (tmpValue == null)
+            if (stringValue == null)
             {
                 LastErrorMessage = Resources.ParamValueWrongFormatError;
                 return false;
             }
 
             // The length is counted in UTF-16 characters, not bytes; an empty string is valid.
-            if (tmpValue.Length > _stringMaxSize)
+            if (stringValue.Length > _stringMaxSize)
             {
                 LastErrorMessage = string.Format(Resources.StringMaxLengthError, _stringMaxSize);
                 return false;

@@ -5,6 +5,6 @@ namespace CommonMxCommunication.Interfaces.Auxiliary
         /// <summary>
         /// Gives the identifier for a node position using the modifier bytes.
         /// </summary>
-        int GetIdentificator(int position, byte[] indexModifcator);
+        int GetIdentificator(int position, byte[] nameSourceValue);
     }
 }

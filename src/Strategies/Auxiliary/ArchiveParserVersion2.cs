@@ -62,14 +62,14 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 
 				// Step back off the terminator so the field length excludes it.
 				stream.Position--;
-				var fieldLenght = stream.Position - lastDelimiterPos;
+				var fieldLength = stream.Position - lastDelimiterPos;
 
-				if (fieldLenght <= 0)
+				if (fieldLength <= 0)
 					throw new System.ArgumentException("ArchiveVladParserVersion1.ReadFields fieldLength = 0");
 
-				var fieldByteArray = new byte[fieldLenght];
+				var fieldByteArray = new byte[fieldLength];
 				stream.Seek(lastDelimiterPos, SeekOrigin.Begin);
-				stream.Read(fieldByteArray, 0, (int) fieldLenght);
+				stream.Read(fieldByteArray, 0, (int) fieldLength);
 
 				// Skip the delimiter that ends this field.
 				stream.Seek(1, SeekOrigin.Current);

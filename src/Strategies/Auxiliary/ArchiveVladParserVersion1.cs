@@ -58,14 +58,14 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 				} while (fieldByte != Delimiter && fieldByte != EndOfFields);
 
 				stream.Position--;
-				var fieldLenght = stream.Position - lastDelimiterPos;
+				var fieldLength = stream.Position - lastDelimiterPos;
 
-				if (fieldLenght <= 0)
+				if (fieldLength <= 0)
 					throw new System.ArgumentException("ArchiveVladParserVersion1.ReadFields fieldLength = 0");
 
-				var fieldByteArray = new byte[fieldLenght];
+				var fieldByteArray = new byte[fieldLength];
 				stream.Seek(lastDelimiterPos, SeekOrigin.Begin);
-				stream.Read(fieldByteArray, 0, (int)fieldLenght);
+				stream.Read(fieldByteArray, 0, (int)fieldLength);
 
 				stream.Seek(1, SeekOrigin.Current);
 				var fieldValue = _encoding.GetString(fieldByteArray);

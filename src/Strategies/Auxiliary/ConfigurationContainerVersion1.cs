@@ -20,8 +20,7 @@ namespace CommonMxCommunication.Strategies.Auxiliary
             var descriptorPropertyDataOffset = BitConverter.ToInt32(storageContainer.Skip(16).Take(4).ToArray(), 0);
             var propertyDataOffset = BitConverter.ToInt32(storageContainer.Skip(20).Take(4).ToArray(), 0);
             var modificatorsCount = BitConverter.ToInt32(storageContainer.Skip(36).Take(4).ToArray(), 0);
-            var headerOffset = (40 + 8 * modificatorsCount + descriptorPropertyDataOffset + propertyDataOffset);
-            return headerOffset;
+            return 40 + 8 * modificatorsCount + descriptorPropertyDataOffset + propertyDataOffset;
         }
     }
 }

@@ -18,10 +18,10 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 		/// </summary>
 		public List<NodeDescriptor> ReadContainerDescriptor(byte[] storageContainer, int offset)
 		{
-			var offsetDescriptors = BitConverter.ToUInt16((storageContainer.Skip(offset).Take(2).ToArray()), 0);
+			var descriptorsAreaSize = BitConverter.ToUInt16((storageContainer.Skip(offset).Take(2).ToArray()), 0);
 
-			Length = offsetDescriptors + 2;
-			var descriptorsRaws = storageContainer.Skip(offset + 2).Take(offsetDescriptors).ToArray();
+			Length = descriptorsAreaSize + 2;
+			var descriptorsRaws = storageContainer.Skip(offset + 2).Take(descriptorsAreaSize).ToArray();
 
 			var descriptors = new List<NodeDescriptor>();
 

@@ -8,13 +8,13 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 {
 	public class ContainerHeaderVersion1 : IContainerHeaderStrategy
 	{
-		private const int _headerLenght = 68;
-		public int Lenght => _headerLenght;
+		private const int HeaderLength = 68;
+		public int Lenght => HeaderLength;
 
 		public StorageContainerHeader ReadContainerHeader(byte[] storageContainer, int offset)
 		{
 			// The header is a fixed 68 bytes mapped straight onto the struct layout.
-			return  ArraysHelpers.ByteArrayToStructure<StorageContainerHeader>(storageContainer.Skip(offset).Take(_headerLenght).ToArray());
+			return  ArraysHelpers.ByteArrayToStructure<StorageContainerHeader>(storageContainer.Skip(offset).Take(HeaderLength).ToArray());
 		}
 	}
 }

@@ -10,12 +10,12 @@ namespace CommonMxCommunication.Strategies.Auxiliary
         /// When the node has a name-source modificator, its first 4 bytes are the identifier;
         /// otherwise the byte position in the tree is used. Fewer than 4 bytes throws.
         /// </summary>
-        public int GetIdentificator(int position, byte[] indexModifcator)
+        public int GetIdentificator(int position, byte[] nameSourceValue)
         {
             
-            if (indexModifcator != null)
+            if (nameSourceValue != null)
             {
-                return BitConverter.ToInt32(indexModifcator, 0);
+                return BitConverter.ToInt32(nameSourceValue, 0);
             }
             return position;
         }

@@ -8,7 +8,7 @@ namespace CommonMxCommunication.Strategies.Auxiliary
         /// <summary>
         /// Always uses the byte position in the tree as the identifier.
         /// </summary>
-        public int GetIdentificator(int position, byte[] indexModifcator)
+        public int GetIdentificator(int position, byte[] nameSourceValue)
         {
             return position;
         }

@@ -32,9 +32,9 @@ namespace CommonMxCommunication.Strategies.Auxiliary
                 var nodesAreaSize = BitConverter.ToInt16(storageContainer.Skip(offset).Take(NodesAreaSizeLength).ToArray(), 0);
                 var configurationTree = storageContainer.Skip(offset + NodesAreaSizeLength).Take(nodesAreaSize).ToArray();
 
-                var zeroNodeCount = 0;
+                var depth = 0;
 
-                var childCount = 0;
+                var nodeIndex = 0;
 
                 var nodes = new List<Node>();
 
@@ -49,41 +49,39 @@ namespace CommonMxCommunication.Strategies.Auxiliary
                         var rawProperty = configurationTree.Skip(currentPosition).Take(header.PropertySize).ToArray();
 
                         var property = Node.GetProperty(properties, rawProperty);
-                        var nodeModificator = InitializeDescriptor(descriptors, nodeDescriptorRaws, property).ToList();
+                        var nodeModificators = InitializeDescriptor(descriptors, nodeDescriptorRaws, property).ToList();
                         bool isDemo = false;
                         // Every node after the first read is flagged demo when it lacks a name
                         // source; the very first node never is.
-                        if (childCount > 0)
+                        if (nodeIndex > 0)
                         {
-                            // childCount counts all nodes read so far, not the children of the
-                            // parent.
-                            isDemo = nodeModificator.All(mod => mod.Header != ModificatorHeaders.NameSource);
+                            isDemo = nodeModificators.All(mod => mod.Header != ModificatorHeaders.NameSource);
                         }
 
                         // When there is no name source, FirstOrDefault returns a default value
                         // with a null Value, which selects the position-based identifier.
-                        var indexOfModificatorNameSource = nodeModificator.FirstOrDefault(mod => mod.Header == ModificatorHeaders.NameSource);
-                        var identificator = _nodeAnalyst.GetIdentificator(currentPosition, indexOfModificatorNameSource.Value);
+                        var nameSourceModificator = nodeModificators.FirstOrDefault(mod => mod.Header == ModificatorHeaders.NameSource);
+                        var uid = _nodeAnalyst.GetIdentificator(currentPosition, nameSourceModificator.Value);
 
-                        var node = new Node(property, rawProperty, nodeDescriptorRaws, nodeValueStorage, parent, nodeModificator, childCount, identificator, isDemo);
+                        var node = new Node(property, rawProperty, nodeDescriptorRaws, nodeValueStorage, parent, nodeModificators, nodeIndex, uid, isDemo);
 
                         if (parent != null)
                         {
                             parent.Children.Add(node);
                         }
 
-                        zeroNodeCount++;
-                        childCount++;
+                        depth++;
+                        nodeIndex++;
                         parent = node;
                         currentPosition += nodeLength;
                     }
                     else
                     {
-                        zeroNodeCount--;
+                        depth--;
                         currentPosition += zeroNodeLength;
                         // An extra closing marker drives the depth below zero, so no later root is
                         // emitted.
-                        if (zeroNodeCount == 0)
+                        if (depth == 0)
                             nodes.Add(parent);
 
                         if (parent != null)
@@ -101,11 +99,11 @@ namespace CommonMxCommunication.Strategies.Auxiliary
         /// <summary>
         /// Является ли участок памяти нулевым контейнером.
         /// </summary>
-        private bool PeekIsZeroNode(int zeroNodeLenght, int position, byte[] configurationTree)
+        private bool PeekIsZeroNode(int zeroNodeLength, int position, byte[] configurationTree)
         {
             // Markers are 1 or 2 bytes long, matching PropertySize. Other sizes are checked on
             // their first 2 bytes only.
-            if (zeroNodeLenght == 1)
+            if (zeroNodeLength == 1)
                 return configurationTree[position] == 255;
             return configurationTree[position] == 255 && configurationTree[position + 1] == 255;
         }
@@ -136,7 +134,7 @@ namespace CommonMxCommunication.Strategies.Auxiliary
             }
 
             // Каждый байт дескриптора равен 255 => в узле не определены параметры.
-            if (nodeDescriptorRaw.All(propertieByte => propertieByte == 255))
+            if (nodeDescriptorRaw.All(descriptorByte => descriptorByte == 255))
                 return new List<NodeModificator>();
 
             var nodeDescriptor = descriptors[NodeDescriptorNumber()];

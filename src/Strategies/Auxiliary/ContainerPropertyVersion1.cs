@@ -27,8 +27,7 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 				propertiesRaw = propertiesRaw.Take(Lenght).ToArray();
 				var propertyStructures = new List<NodeProperty>();
 				position = 2;
-				// Records are 4 bytes starting after the size word. The bound compares against
-				// size, not size + 2, so the last record is skipped when size is a multiple of 4.
+				// Records are 4 bytes starting after the size word.
 				for (; position < size; position += 4)
 					propertyStructures.Add(
 						ArraysHelpers.ByteArrayToStructure<NodeProperty>(propertiesRaw.Skip(position).Take(4).ToArray()));

@@ -54,15 +54,11 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 		/// <returns>Контейнер версии 1</returns>
 		public byte[] GetContainer(byte[] workingProgram, int offset)
 		{
-			var currentOffset = offset;
-
 			//Размер контейнера
-			var containerSize = BitConverter.ToInt32(workingProgram.Skip(currentOffset + 4).Take(4).ToArray(), 0);
+			var containerSize = BitConverter.ToInt32(workingProgram.Skip(offset + 4).Take(4).ToArray(), 0);
 			// The returned bytes include the 8-byte header, since size counts from the container
 			// start.
-			var container = workingProgram.Skip(currentOffset).Take(containerSize).ToArray();
-
-			return container;
+			return workingProgram.Skip(offset).Take(containerSize).ToArray();
 		}
 	}
 }

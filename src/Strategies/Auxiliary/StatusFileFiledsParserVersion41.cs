@@ -79,7 +79,7 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 				// Rows with 3 or 4 fields are accepted; only the first three are read.
 				if (row.Length < 3 || row.Length > 4)
 				{
-					ValidateDataFieldsCountAndLogError(row);
+					LogAndThrowDataFieldsCount(row);
 				}
 
 				var (idIndex, valueIndex, statusIndex) = (0, 1, 2);
@@ -156,27 +156,27 @@ namespace CommonMxCommunication.Strategies.Auxiliary
 			throw new ArgumentException($"rawHeader.Count != {headerItems}");
 		}
 
-		private void ValidateItemAndLogError(int rawItems, int namePostion, string[] item)
+		private void ValidateItemAndLogError(int expectedItemCount, int namePosition, string[] item)
 		{
-			if (item.Length != rawItems)
+			if (item.Length != expectedItemCount)
 			{
 				JalmenexLogging.LogErrorMessage(typeof(StatusFileFiledsParserVersion41), nameof(ParseHeader), "Expected three items in field",
 					item.Aggregate((p, c) => p + ";" + c), "");
-				throw new ArgumentException($"item.Length != {rawItems}");
+				throw new ArgumentException($"item.Length != {expectedItemCount}");
 			}
 
-			if (!_localizationMapper.ContainsKey(item[namePostion]))
+			if (!_localizationMapper.ContainsKey(item[namePosition]))
 			{
-				JalmenexLogging.LogErrorMessage(typeof(StatusFileFiledsParserVersion41), nameof(ParseHeader), "Unexpected header item", item[namePostion], "");
-				throw new ArgumentException("Unexpected header item " + item[namePostion]);
+				JalmenexLogging.LogErrorMessage(typeof(StatusFileFiledsParserVersion41), nameof(ParseHeader), "Unexpected header item", item[namePosition], "");
+				throw new ArgumentException("Unexpected header item " + item[namePosition]);
 			}
 		}
 
-		private void ValidateDataFieldsCountAndLogError(string[] rawField)
+		private void LogAndThrowDataFieldsCount(string[] row)
 		{
-			JalmenexLogging.LogErrorMessage(typeof(StatusFileFiledsParserVersion41), nameof(ParseData), $"Incorrect fields count in status row - {rawField.Length}",
-				rawField.Aggregate((p, c) => p + ";" + c), "");
-			throw new ArgumentException($"Incorrect fields count in status row - {rawField.Length}");
+			JalmenexLogging.LogErrorMessage(typeof(StatusFileFiledsParserVersion41), nameof(ParseData), $"Incorrect fields count in status row - {row.Length}",
+				row.Aggregate((p, c) => p + ";" + c), "");
+			throw new ArgumentException($"Incorrect fields count in status row - {row.Length}");
 		}
 	}
 }
