@@ -12,10 +12,10 @@ namespace CommonMxCommunication.Converters
 
         public override object Convert(byte[] rawValue, bool isPredefinedValue = false)
         {
-            var intValue = ConvertUnsigned(rawValue);
+            var seconds = ConvertUnsigned(rawValue);
 
             // The raw value is seconds since the protocol base date, little-endian.
-            var date = ProtocolDefaultValues.BaseProtocolDate.AddSeconds(intValue);
+            var date = ProtocolDefaultValues.BaseProtocolDate.AddSeconds(seconds);
 
             // Drops the time of day, so reading a date value never carries hours back to the
             // caller.

@@ -12,12 +12,10 @@ namespace CommonMxCommunication.Converters
 
         public override object Convert(byte[] rawValue, bool isPredefinedValue = false)
         {
-            var intValue = ConvertUnsigned(rawValue);
+            var seconds = ConvertUnsigned(rawValue);
 
             // Unlike the date converter, the full time of day is kept.
-            var date = ProtocolDefaultValues.BaseProtocolDate.AddSeconds(intValue);
-
-            return date;
+            return ProtocolDefaultValues.BaseProtocolDate.AddSeconds(seconds);
         }
 
         public override byte[] ConvertBack(object value)

@@ -31,8 +31,8 @@ namespace CommonMxCommunication.Converters
             _minimumValue = 0;
             _maximumValue = enumSize - 1;
 
-			var maxValueModificator = node.Modificators.FirstOrDefault(mod => mod.Header == 8);
-			var minValueModificator = node.Modificators.FirstOrDefault(mod => mod.Header == 7);
+			var maxValueModificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.MaxValue);
+			var minValueModificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.MinValue);
 
 			if (maxValueModificator.Value != null)
 			{
@@ -46,7 +46,7 @@ namespace CommonMxCommunication.Converters
 				_minimumValue = System.Convert.ToUInt32(minValueConverter.Convert(minValueModificator.Value));
 			}
 
-			var stringsModificator = node.Modificators.FirstOrDefault(mod => mod.Header == 10);
+			var stringsModificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.StringsStart);
 
 			// Strings are used only when the list reaches past the offset plus maximum, so the
 			// indexing below stays in range; otherwise values show as numbers.

@@ -21,7 +21,7 @@ namespace CommonMxCommunication.Converters
         {
             _dataLength = dataLength;
 
-            var pointPosModificator = node.Modificators.FirstOrDefault(mod => mod.Header == 5);
+            var pointPosModificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.PointPosition);
             var signedConverter = new SignedModbusConverter(1);
 
             // Modificator 5 holds a one-byte signed point position; without it the value is

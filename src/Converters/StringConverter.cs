@@ -61,14 +61,14 @@ namespace CommonMxCommunication.Converters
             // returned as is, without truncation.
             if (array.Length < _dataLength)
             {
-                var tempArray = new byte[_dataLength - array.Length];
+                var padding = new byte[_dataLength - array.Length];
 
-                for (var i = 0; i < tempArray.Length; i++)
+                for (var i = 0; i < padding.Length; i++)
                 {
-                    tempArray[i] = 0;
+                    padding[i] = 0;
                 }
 
-                array = array.Concat(tempArray).ToArray();
+                array = array.Concat(padding).ToArray();
             }
 
             return array;

@@ -11,17 +11,17 @@ namespace CommonMxCommunication.Factories {
         public static IDeviceFunctionAnalyst GetDeviceFunctionAnalyst(String version) {
 			// The container archive parser is created per version before the switch, so an
 			// unsupported version fails there first.
-			var container = ContainerArchiveParserFactory.GetContainerArchiveParser(version);
+			var archiveParser = ContainerArchiveParserFactory.GetContainerArchiveParser(version);
 			
 			switch (version) {
 			    case "0":
 			    case "3":
 			    case "4":
 			    case "4.1":
-			        return new DeviceFunctionAnalystVersion1(container);
+			        return new DeviceFunctionAnalystVersion1(archiveParser);
 			    // Unknown versions get the same analyst as the listed ones.
 			    default:
-			        return new DeviceFunctionAnalystVersion1(container);
+			        return new DeviceFunctionAnalystVersion1(archiveParser);
 			}
         }
 

@@ -18,11 +18,11 @@ namespace CommonMxCommunication.Factories {
 
             switch (elementType) {
                 case ElementType.Float:
-                    var resMod = node.Modificators
-                        .FirstOrDefault(mod => mod.Header == 9).Value;
+                    var display = node.Modificators
+                        .FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.Display).Value;
                     // Modificator 9 with first byte 3 marks a float that may carry device error
                     // codes, so the error-code wrapper is used instead of the plain converter.
-                    if (resMod != null && resMod[0] == 3) {
+                    if (display != null && display[0] == 3) {
                         return new DecimalWithErrorCodeConveter<FloatModbusConveter>(byteSize, ErrorCodeStringCollection.Strings);
                     }
 

@@ -31,12 +31,12 @@ namespace CommonMxCommunication.Factories
         /// </summary>
         public static Parameter GetParameter(string parameterName, string noName, IEnumerable<int> locales,
             ElementType elementType, Node node, List<Attribute> attributes,
-            AccessRights accessRights, IModbusValueConverter conveter, bool isOperative, ParameterCatalogue parent, 
+            AccessRights accessRights, IModbusValueConverter converter, bool isOperative, ParameterCatalogue parent, 
             IEnumerable<IOption> parentOptions, IList<string> stringResources)
         {
             var valueSize = (int) node.Property.ValueSize;
             IParametersCommunication parametersCommunication = GetParametersCommunication(node.UID,
-                node.Modificators, valueSize, node.Property.ValueType, conveter);
+                node.Modificators, valueSize, node.Property.ValueType, converter);
 
             // A copy is made so the parameter gets its own options list rather than sharing the
             // parent's collection.
@@ -44,8 +44,8 @@ namespace CommonMxCommunication.Factories
 
             if (node.Property.ValueType == ValueTypes.Enum)
             {
-                // NodeModificator is dereferenced via .Value elsewhere, so FirstOrDefault yields a
-                // default instance with a null Value when the header is absent rather than null.
+                // NodeModificator is a struct, so FirstOrDefault yields a default instance with a null
+                // Value when the header is absent, rather than null.
                 var enumModificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.DefaualtValue);
 
                 // For enums the default-value modificator carries the whole enum description, and
@@ -63,13 +63,13 @@ namespace CommonMxCommunication.Factories
 
                 // Min and max are built before the validator because the validator takes their
                 // Value as bounds.
-                var defaultValue = GetDefaultValue(node, conveter);
-                var minValue = GetMinValue(node, conveter, elementType);
-                var maxValue = GetMaxValue(node, conveter, elementType);
+                var defaultValue = GetDefaultValue(node, converter);
+                var minValue = GetMinValue(node, converter, elementType);
+                var maxValue = GetMaxValue(node, converter, elementType);
 
                 // SelectValidator casts these values, so a converter returning a different runtime
                 // type than the element type expects throws InvalidCastException here.
-                var validator1 = SelectValidator(elementType, valueSize, minValue.Value, maxValue.Value);
+                var rangeValidator = SelectValidator(elementType, valueSize, minValue.Value, maxValue.Value);
 
                 // String parameters get no unit or range attributes; their only limit is the byte
                 // length checked by StringValidator.
@@ -84,7 +84,7 @@ namespace CommonMxCommunication.Factories
                 }
 
                 return new Parameter(parameterName.TrimEnd('\0'), noName, locales, accessRights, elementType, attributes,
-                    options, parametersCommunication, defaultValue, parent, validator1,
+                    options, parametersCommunication, defaultValue, parent, rangeValidator,
                     GetDesiredView(node.Modificators, node.Property), GetSuffix(node.Modificators, stringResources), isOperative);
             
         }
@@ -213,21 +213,21 @@ namespace CommonMxCommunication.Factories
         /// Conversion failures are logged and replaced with the protocol default for the value
         /// type, so a bad default never blocks the parameter.
         /// </summary>
-        private static object GetDefaultValue(Node node, IModbusValueConverter conveter)
+        private static object GetDefaultValue(Node node, IModbusValueConverter converter)
         {
             try
             {
                 NodeModificator modificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.DefaualtValue);
                 if (modificator.Value != null)
                 {
-                    return conveter.Convert(modificator.Value, true);
+                    return converter.Convert(modificator.Value, true);
                 }
-                return ProtocolDefaultValues.GetDefaultValue(node.Property.ValueType, conveter);
+                return ProtocolDefaultValues.GetDefaultValue(node.Property.ValueType, converter);
             }
             catch (Exception)
             {
                 JalmenexLogging.LogErrorMessage(typeof(ParameterFactory), nameof(GetDefaultValue), string.Empty, string.Format(Resources.ConfigurationProtocol_DefaultValueAttributeCreationErrorTxt, node.UID), "");
-                return ProtocolDefaultValues.GetDefaultValue(node.Property.ValueType, conveter);
+                return ProtocolDefaultValues.GetDefaultValue(node.Property.ValueType, converter);
             }
         }
 
@@ -235,17 +235,17 @@ namespace CommonMxCommunication.Factories
         /// Unlike the default value, a failure here is logged and rethrown, so a bad limit aborts
         /// parameter creation; a conversion error thrown before the try is not logged.
         /// </summary>
-        private static Attribute GetMaxValue(Node node, IModbusValueConverter conveter, ElementType elementType)
+        private static Attribute GetMaxValue(Node node, IModbusValueConverter converter, ElementType elementType)
         {
             ElementDesiredView elementDesiredView = ElementDesiredView.Default;
 
             if (node.Modificators.Any(mod => mod.Header == (byte)ModificatorHeader.Display))
             {
-                elementDesiredView = AttributeDesiredViewGetter.GetDesiredView(node, conveter);
+                elementDesiredView = AttributeDesiredViewGetter.GetDesiredView(node, converter);
             }
 
             NodeModificator maxValueModificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.MaxValue);
-            object maxValue = maxValueModificator.Value != null ? conveter.Convert(maxValueModificator.Value, true) : DefaultMaxValue((int)node.Property.ValueSize, elementType);
+            object maxValue = maxValueModificator.Value != null ? converter.Convert(maxValueModificator.Value, true) : DefaultMaxValue(node.Property.ValueSize, elementType);
             try
             {
                 return new Attribute(ModificatorsValues.GetModificatorHumanReadableName((int)ModificatorHeader.MaxValue), maxValue, AccessRights.Read, elementType, elementDesiredView);
@@ -287,17 +287,17 @@ namespace CommonMxCommunication.Factories
             }
         }
 
-        private static Attribute GetMinValue(Node node, IModbusValueConverter conveter, ElementType elementType)
+        private static Attribute GetMinValue(Node node, IModbusValueConverter converter, ElementType elementType)
         {
             ElementDesiredView elementDesiredView = ElementDesiredView.Default;
 
             if (node.Modificators.Any(mod => mod.Header == (byte)ModificatorHeader.Display))
             {
-                elementDesiredView = AttributeDesiredViewGetter.GetDesiredView(node, conveter);
+                elementDesiredView = AttributeDesiredViewGetter.GetDesiredView(node, converter);
             }
 
             NodeModificator minValueModificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.MinValue);
-            object minValue = minValueModificator.Value != null ? conveter.Convert(minValueModificator.Value, true) : DefaultMinValue((int)node.Property.ValueSize, elementType);
+            object minValue = minValueModificator.Value != null ? converter.Convert(minValueModificator.Value, true) : DefaultMinValue(node.Property.ValueSize, elementType);
             try
             {
                 return new Attribute(ModificatorsValues.GetModificatorHumanReadableName((int)ModificatorHeader.MinValue), minValue, AccessRights.Read, elementType, elementDesiredView);
@@ -344,7 +344,7 @@ namespace CommonMxCommunication.Factories
         /// UInt16.
         /// </summary>
         private static IParametersCommunication GetParametersCommunication(int index, IEnumerable<NodeModificator> modificators, int valueLength,
-            ValueTypes type, IModbusValueConverter conveter)
+            ValueTypes type, IModbusValueConverter converter)
         {
             NodeModificator modificator = modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.InitData);
             if (modificator.Value == null)
@@ -352,8 +352,8 @@ namespace CommonMxCommunication.Factories
                 return new ParameterCommunication(index, null, valueLength, type, null);
             }
             // Convert.ToUInt16 throws OverflowException for values above 65535.
-            UInt16 InitData = Convert.ToUInt16(new UnsignedModbusConverter(modificator.Size).Convert(modificator.Value, false));
-            return new ParameterCommunication(index, InitData, valueLength, type, conveter);
+            UInt16 modbusRegistry = Convert.ToUInt16(new UnsignedModbusConverter(modificator.Size).Convert(modificator.Value, false));
+            return new ParameterCommunication(index, modbusRegistry, valueLength, type, converter);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace CommonMxCommunication.Factories
             {
                 // The protocol version also selects the node analyst and string area, so the same
                 // container version can read differently per protocol.
-                var configurationContainer = ConfigurationContainerFactory.GetConfigurationContainer(protocolVersion.ToString());
+                var configurationContainer = ConfigurationContainerFactory.GetConfigurationContainer(protocolVersion);
                 var containerHeader = ContainerAreaFactory.GetContainerHeader(version);
                 var containerProperty = ContainerAreaFactory.GetContainerProperty(version);
                 var containerDescriptor = ContainerAreaFactory.GetContainerDescriptor(version);

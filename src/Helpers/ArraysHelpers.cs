@@ -13,9 +13,9 @@ namespace CommonMxCommunication.Helpers
         public static T ByteArrayToStructure<T>(byte[] bytes) where T:struct
         {
             GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            var stuff = (T) Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof (T));
+            var structure = (T) Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof (T));
             handle.Free();
-            return stuff;
+            return structure;
         }
 
         /// <summary>

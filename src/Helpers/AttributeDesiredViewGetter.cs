@@ -13,15 +13,15 @@ namespace CommonMxCommunication.Helpers
         /// Возвращает тип желаемого отображения для параметра (как обычного или доступного)
         /// </summary>
         /// <param name="node">Параметр</param>
-        /// <param name="conveter">Конвертер значений</param>
+        /// <param name="converter">Конвертер значений</param>
         /// <returns>Тип отображения (доступный, обычный)</returns>
-        public static ElementDesiredView GetDesiredView(Node node, Interfaces.IModbusValueConverter conveter)
+        public static ElementDesiredView GetDesiredView(Node node, Interfaces.IModbusValueConverter converter)
         {
-            var element = node.Modificators.FirstOrDefault(mod => mod.Header == 9);
+            var displayModificator = node.Modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.Display);
 
             try
             {
-                if (conveter.Convert(element.Value, false).ToString() == "1")
+                if (converter.Convert(displayModificator.Value, false).ToString() == "1")
                 {
                     return ElementDesiredView.AvailableRepresentation;
                 }

@@ -33,8 +33,7 @@ namespace CommonMxCommunication.Helpers
             var hashPass = string.IsNullOrEmpty(userPassword) 
                 ? DefaultHash 
                 : GetKeyHash(userPassword);
-            var entryArray = EncryptToBytes(extendedData.ToArray(), hashPass, Encoding.ASCII.GetBytes("superkey"), padding);
-            return entryArray;
+            return EncryptToBytes(extendedData.ToArray(), hashPass, Encoding.ASCII.GetBytes("superkey"), padding);
         }
 
         /// <summary>
@@ -52,12 +51,12 @@ namespace CommonMxCommunication.Helpers
 
             var length = BitConverter.ToInt32(decryptedData.Skip(decryptedData.Length - 8).Take(4).ToArray(), 0);
             var crc = BitConverter.ToUInt32(decryptedData.Skip(decryptedData.Length - 4).ToArray(), 0);
-            var uncrypted = decryptedData.Take(length).ToArray();
-            if (CrcGenerator.Compute(0xEDB88320u, uint.MaxValue, uncrypted) != crc)
+            var unencrypted = decryptedData.Take(length).ToArray();
+            if (CrcGenerator.Compute(0xEDB88320u, uint.MaxValue, unencrypted) != crc)
             {
                 throw new CryptographicException();
             }
-            return uncrypted;
+            return unencrypted;
         }
 
         /// <summary>
@@ -120,13 +119,13 @@ namespace CommonMxCommunication.Helpers
                 sAlg.IV = iv;
                 sAlg.Padding = padding;
                 var decryptor = sAlg.CreateDecryptor(sAlg.Key, sAlg.IV);
-                using (var msEncrypt = new MemoryStream())
+                using (var msDecrypt = new MemoryStream())
                 {
-                    using (var csEncrypt = new CryptoStream(msEncrypt, decryptor, CryptoStreamMode.Write))
+                    using (var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Write))
                     {
-                        csEncrypt.Write(cipherData, 0, cipherData.Length);
-                        csEncrypt.FlushFinalBlock();
-                        return msEncrypt.ToArray();
+                        csDecrypt.Write(cipherData, 0, cipherData.Length);
+                        csDecrypt.FlushFinalBlock();
+                        return msDecrypt.ToArray();
                     }
                 }
             }

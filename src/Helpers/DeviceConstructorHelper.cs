@@ -114,9 +114,9 @@ namespace CommonMxCommunication.Helpers
         /// </summary>
         private static bool IsInOverlappedArea(ushort start, ushort end, IEnumerable<Tuple<ushort, ushort>> overlappingRegisters)
         {
-            foreach (var (start1, end1) in overlappingRegisters)
+            foreach (var (overlapStart, overlapEnd) in overlappingRegisters)
             {
-                if (start < end1 && end > start1)
+                if (start < overlapEnd && end > overlapStart)
                 {
                     return true;
                 }

@@ -17,17 +17,17 @@ namespace CommonMxCommunication.Helpers
         internal static string Convert(ulong value, int size)
         {
             var binaryString = System.Convert.ToString((long)value, 2);
-            var bulder = new StringBuilder(binaryString);
+            var builder = new StringBuilder(binaryString);
             var length = size * 8; // кол-во бит в числе
             if (binaryString.Length < length)
             {
-                bulder.Insert(0, "0", length - binaryString.Length);
+                builder.Insert(0, "0", length - binaryString.Length);
             }  
-            for (var i = bulder.Length - 4; i > 0; i -= 4)
+            for (var i = builder.Length - 4; i > 0; i -= 4)
             {
-                bulder.Insert(i, " ");
+                builder.Insert(i, " ");
             }
-            return bulder.ToString();
+            return builder.ToString();
         }
     }
 }

@@ -55,9 +55,8 @@ namespace CommonMxCommunication.Helpers {
         /// </summary>
         private static DateTime ConvertDate(byte[] value) {
             var secondsSince = ConvertUnsigned(value);
-            var date = ProtocolDefaultValues.BaseProtocolDate.AddSeconds(secondsSince);
 
-            return date;
+            return ProtocolDefaultValues.BaseProtocolDate.AddSeconds(secondsSince);
         }
 
         /// <summary>
@@ -66,14 +65,14 @@ namespace CommonMxCommunication.Helpers {
         /// reach the caller.
         /// </summary>
         private static string ConvertString(byte[] value) {
-            int encoding;
+            int codePage;
             try {
-                encoding = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentUICulture.TwoLetterISOLanguageName].TableCode;
+                codePage = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentUICulture.TwoLetterISOLanguageName].TableCode;
             } catch(KeyNotFoundException) {
-                encoding = 1251;
+                codePage = 1251;
             }
             
-            return Encoding.GetEncoding(encoding).GetString(value).Replace("\0", "");
+            return Encoding.GetEncoding(codePage).GetString(value).Replace("\0", "");
         }
 
         /// <summary>
@@ -82,25 +81,25 @@ namespace CommonMxCommunication.Helpers {
         /// bound), and labels come from stringResources starting at the offset in modificator 10.
         /// </summary>
         private static EnumValue ConstructEnum(byte[] value, Node node, IList<string> stringResources) {
-            Func<NodeModificator, bool> modNoFilter = mod => mod.Header == 8;
-            Func<NodeModificator, bool> modNoMinFilter = mod => mod.Header == 7;
-            Func<NodeModificator, bool> modStringsFilter = mod => mod.Header == 10;
+            Func<NodeModificator, bool> modNoMaxFilter = mod => mod.Header == (byte)ModificatorHeader.MaxValue;
+            Func<NodeModificator, bool> modNoMinFilter = mod => mod.Header == (byte)ModificatorHeader.MinValue;
+            Func<NodeModificator, bool> modStringsFilter = mod => mod.Header == (byte)ModificatorHeader.StringsStart;
 
             // A missing value is treated as a single zero byte, so the result selects the first
             // choice.
             if (value == null)
                 value = new byte[1];
 
-            var maxNo = node.Property.EnumSize();
+            var enumSize = node.Property.EnumSize();
             var possibleValues = new List<Enum>();
             var enumNoMin = 0;
-            var enumNoMax = maxNo - 1;
+            var enumNoMax = enumSize - 1;
 
-            var enumNo = node.Modificators.FirstOrDefault(modNoFilter);
+            var enumNoMaxMod = node.Modificators.FirstOrDefault(modNoMaxFilter);
             var enumNoMinMod = node.Modificators.FirstOrDefault(modNoMinFilter);
 
-            if (enumNo.Value != null) {
-                enumNoMax = Math.Min(enumNoMax, System.Convert.ToUInt32(Convert(enumNo.Value, ValueTypes.Unsigned)));
+            if (enumNoMaxMod.Value != null) {
+                enumNoMax = Math.Min(enumNoMax, System.Convert.ToUInt32(Convert(enumNoMaxMod.Value, ValueTypes.Unsigned)));
             }
 
             if (enumNoMinMod.Value != null) {
@@ -133,9 +132,7 @@ namespace CommonMxCommunication.Helpers {
                 valueNo = 0;
             }
 
-            var enumValue = new EnumValue(possibleValues, possibleValues[valueNo]);
-
-            return enumValue;
+            return new EnumValue(possibleValues, possibleValues[valueNo]);
         }
 
         /// <summary>
@@ -144,14 +141,14 @@ namespace CommonMxCommunication.Helpers {
         /// </summary>
         private static ulong ConvertUnsigned(byte[] value) {
             var shift = 0;
-            ulong val = 0;
-            foreach (var bt in value) {
-                ulong btl = bt;
-                val = val | btl << shift;
+            ulong result = 0;
+            foreach (var octet in value) {
+                ulong widenedOctet = octet;
+                result = result | widenedOctet << shift;
                 shift += 8;
             }
 
-            return val;
+            return result;
         }
 
         /// <summary>
@@ -199,7 +196,7 @@ namespace CommonMxCommunication.Helpers {
 		/// Modificator 5 holds the signed decimal exponent; without it the exponent is 0.
 		/// </summary>
 		private static FixPoint ConstructFixPoint(byte[] value, IEnumerable<NodeModificator> modificators) {
-            Func<NodeModificator, bool> expFilter = mod => mod.Header == 5;
+            Func<NodeModificator, bool> expFilter = mod => mod.Header == (byte)ModificatorHeader.PointPosition;
 
             var expModificator = modificators.FirstOrDefault(expFilter);
 
@@ -286,14 +283,14 @@ namespace CommonMxCommunication.Helpers {
         }
 
         private static byte[] ConvertBackString(object value) {
-            int encoding;
+            int codePage;
             try {
-                encoding = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentUICulture.TwoLetterISOLanguageName].TableCode;
+                codePage = SupportedLanguages.LanguageToModificator[CultureInfo.CurrentUICulture.TwoLetterISOLanguageName].TableCode;
             } catch(KeyNotFoundException) {
-                encoding = 1251;
+                codePage = 1251;
             }
             
-            return Encoding.GetEncoding(encoding).GetBytes((string)value);
+            return Encoding.GetEncoding(codePage).GetBytes((string)value);
         }
 
         /// <summary>

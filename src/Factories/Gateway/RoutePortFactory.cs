@@ -12,7 +12,7 @@ namespace CommonMxCommunication.Factories.Gateway
         /// </summary>
         public static IRoutePort Create(string value)
         {
-            if (!uint.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint path))
+            if (!uint.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out _))
             {
                 return new RoutePort("0");
             }

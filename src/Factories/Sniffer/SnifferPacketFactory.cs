@@ -15,17 +15,17 @@ namespace CommonMxCommunication.Factories.Sniffer
             int packetType = packet.Length > 1 ? packet[1] : 0;
             switch (packetType)
             {
-                case 0x64:
+                case (int)SnifferFunctionCodes.HeartBeat:
                     return new HeartBeatSnifferPacket(packet);
-                case 0x70:
+                case (int)SnifferFunctionCodes.StopExchange:
                     return new StopExchangeSnifferPacket(packet);
-                case 0x6C:
+                case (int)SnifferFunctionCodes.InterceptionSettings:
                     return new InterceptionSettingsSnifferPacket(packet);
-                case 0x6E:
+                case (int)SnifferFunctionCodes.DeviceSettingsData:
                     return new DeviceSettingsDataSnifferPacket(packet);
-                case 0x68:
+                case (int)SnifferFunctionCodes.InitialRequestFromSource:
                     return new InitialRequestFromSourceSnifferPacket(packet);
-                case 0x6A:
+                case (int)SnifferFunctionCodes.ReceiverResponse:
                     return new ReceiverResponseSnifferPacket(packet);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(packetType));
