@@ -34,7 +34,7 @@ namespace CommonMxCommunication
         /// <summary>
         /// ID модификаторов, который соответствуют атрибутам
         /// </summary>
-        private static readonly IReadOnlyList<int> ModificatorsToAttributes = new List<int> {6};
+        private static readonly IReadOnlyList<int> ModificatorsToAttributes = new List<int> {(byte)ModificatorHeader.DefaualtValue};
 
         #endregion
 
@@ -57,16 +57,16 @@ namespace CommonMxCommunication
             _additionalStatuses = additionalStatuses;
             var root = mxDevice.ConfigurationTree;
             
-            // The hash stays null when no password is given, and the session password is set only
-            // in that case.
+            // The hash and the session password are set only when a password is given; otherwise
+            // the hash stays null.
             byte[] passwordHash = null;
             if (!string.IsNullOrEmpty(password))
             {
                 var cryptoService = new CryptoService();
 
                 passwordHash = cryptoService.GenerateHash(password);
-                var pswdProvider = communication.GetService<IPasswordService>();
-                pswdProvider.CurrentSessionPassword = password;
+                var passwordService = communication.GetService<IPasswordService>();
+                passwordService.CurrentSessionPassword = password;
             }
             
             try
@@ -80,10 +80,10 @@ namespace CommonMxCommunication
 
                 // The UID and register checks run only after the whole tree is built, since
                 // overlapping registers are searched on the finished device.
-                var cm = new DeviceConstructorHelper();
-                cm.FindMissingUid(mxDevice.AllNodesFlatten);
-                cm.FindDuplicateUid(mxDevice.AllNodesFlatten);
-                cm.FindOverlappingRegisters(device);
+                var helper = new DeviceConstructorHelper();
+                helper.FindMissingUid(mxDevice.AllNodesFlatten);
+                helper.FindDuplicateUid(mxDevice.AllNodesFlatten);
+                helper.FindOverlappingRegisters(device);
                 return device;
             }
             catch (ConvertingToConfigFormatException ex)
@@ -177,7 +177,7 @@ namespace CommonMxCommunication
 
             locales = locales.Distinct().ToArray();
 
-            var device = new ParameterCatalogue(GetName(node.Modificators, currentStep, rawStringResources),
+            var catalogue = new ParameterCatalogue(GetName(node.Modificators, currentStep, rawStringResources),
                 currentStep.ToString(), locales,
                 new List<ParameterCatalogue>(), new List<Parameter>(), parent, node.Options,
                 GetCatalogueAccessRights(node.Modificators), node.UID);
@@ -187,19 +187,19 @@ namespace CommonMxCommunication
             foreach (var sub in node.Children.Where(n =>
                 n.IsFolder)) //тут именно where, так как subControlCatalogue поискать не можем! (такие подкаталоги перескакиваем)
             {
-                device.SubCatalogues.Add(CreateCatalogue(sub, currentStep, device, stringResources, rawStringResources));
+                catalogue.SubCatalogues.Add(CreateCatalogue(sub, currentStep, catalogue, stringResources, rawStringResources));
             }
 
             // Parameters are numbered from 0 here and CreateParameter adds one, so the first
             // parameter's fallback name and id are "1".
-            var control = 0;
+            var parameterIndex = 0;
             foreach (var param in node.Children.Where(n => !n.IsFolder))
             {
-                device.Parameters.Add(CreateParameter(param, control, device, stringResources, rawStringResources));
-                control++;
+                catalogue.Parameters.Add(CreateParameter(param, parameterIndex, catalogue, stringResources, rawStringResources));
+                parameterIndex++;
             }
 
-            return device;
+            return catalogue;
         }
 
         private Parameter CreateParameter(
@@ -207,7 +207,7 @@ namespace CommonMxCommunication
             IList<List<byte>> rawStringResources)
         {
             currentStep++;
-            var deviceType = GetElementType(node.Property.ValueType, node.Modificators);
+            var elementType = GetElementType(node.Property.ValueType, node.Modificators);
 
             var locales = node.Modificators.Where(mod =>
                     mod.IsLanguage() && SupportedLanguages.LanguageToModificator.Values.Any(m =>
@@ -236,14 +236,14 @@ namespace CommonMxCommunication
             // message.
             try
             {
-                converter = ConverterFactory.GetConverter(deviceType, node,
+                converter = ConverterFactory.GetConverter(elementType, node,
                     names.Any() ? names : stringResources, locales);
             }
             catch (Exception ex)
             {
                 JalmenexLogging.LogErrorMessage(typeof(DeviceConstructor), nameof(CreateParameter), string.Empty,
                     string.Format(Resources.ConfigurationProtocol_ConverterCreationErrorTxt, node.UID,
-                        deviceType));
+                        elementType));
                 throw new ConvertingToConfigFormatException(
                     string.Format(Resources.ConfigurationProtocol_ParameterCreationError, node.UidType), ex);
             }
@@ -251,13 +251,13 @@ namespace CommonMxCommunication
             // Only modificators listed in ModificatorsToAttributes become attributes; ones that
             // fail to convert come back null and are dropped, leaving a warning.
             var attributes = node.Modificators.Where(m => ModificatorsToAttributes.Any(val => val == m.Header))
-                .Select(m => CreateAttribute(node, m, deviceType, converter)).Where(a => a != null).ToList();
+                .Select(m => CreateAttribute(node, m, elementType, converter)).Where(a => a != null).ToList();
 
             return ParameterFactory.GetParameter(
                 GetName(node.Modificators, currentStep, rawStringResources),
                 currentStep.ToString(),
                 locales,
-                deviceType,
+                elementType,
                 node,
                 attributes,
                 GetParameterAccessRights(node.Modificators, node.Property),
@@ -270,10 +270,10 @@ namespace CommonMxCommunication
 
         private bool CheckIsOperative(IEnumerable<NodeModificator> modificators)
         {
-            var isOperative = modificators.FirstOrDefault(mod => mod.Header == 0x00);
+            var access = modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.Access);
             // A node is operative only if header 0x00 is present with bit 0x20 set in its first
             // byte; a missing modificator gives false.
-            if (isOperative.Value != null && ((isOperative.Value[0] & 0x20) == 0x20))
+            if (access.Value != null && ((access.Value[0] & 0x20) == 0x20))
             {
                 return true;
             }
@@ -282,24 +282,23 @@ namespace CommonMxCommunication
         }
 
         private Attribute CreateAttribute(Node node, NodeModificator modificator, ElementType elementType,
-            IModbusValueConverter conveter)
+            IModbusValueConverter converter)
         {
             try
             {
                 var desiredView = ElementDesiredView.NotSet;
                 // The desired view is looked up only when header 0x09 exists; otherwise it stays
                 // NotSet.
-                if (node.Modificators.Any(mod => mod.Header == 0x09))
+                if (node.Modificators.Any(mod => mod.Header == (byte)ModificatorHeader.Display))
                 {
                     //тут используется двойная проверка на аттрибут (для просмотра отображения, во избежании ошибок, которые были в старых записях устройств)
-                    desiredView = AttributeDesiredViewGetter.GetDesiredView(node, conveter);
+                    desiredView = AttributeDesiredViewGetter.GetDesiredView(node, converter);
                 }
 
-                var value = conveter.Convert(modificator.Value, false);
-                var attribute = new Attribute(
+                var value = converter.Convert(modificator.Value, false);
+                return new Attribute(
                     ModificatorsValues.GetModificatorHumanReadableName(modificator.Header), value,
                     AccessRights.ReadOnly, modificator.GetElementType(elementType), desiredView);
-                return attribute;
             }
             catch (Exception)
             {
@@ -313,17 +312,17 @@ namespace CommonMxCommunication
             }
         }
 
-        private ElementType GetElementType(ValueTypes deviceType, IEnumerable<NodeModificator> modificators)
+        private ElementType GetElementType(ValueTypes valueType, IEnumerable<NodeModificator> modificators)
         {
-            var multilingual = modificators.FirstOrDefault(mod => mod.Header == 0x09);
+            var display = modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.Display);
             // Header 0x09 with first byte 0x04 overrides the declared value type with
             // Multilingual.
-            if (multilingual.Value != null && multilingual.Value[0] == 0x04) //мультилингвал
+            if (display.Value != null && display.Value[0] == 0x04) //мультилингвал
             {
                 return ElementType.Multilingual;
             }
 
-            return (ElementType)deviceType;
+            return (ElementType)valueType;
         }
 
         private string GetName(IEnumerable<NodeModificator> modificators, int currentStep,
@@ -362,8 +361,8 @@ namespace CommonMxCommunication
                 // rawStringResources, e.g. bytes {0x02, 0x00} select entry 2.
                 if ((m.Header & 0xD0) == 0xD0)
                 {
-                    var serialNumber = BitConverter.ToUInt16(m.Value, 0);
-                    return Encoding.GetEncoding(mainLocale.TableCode).GetString(rawStringResources[serialNumber].ToArray());
+                    var stringIndex = BitConverter.ToUInt16(m.Value, 0);
+                    return Encoding.GetEncoding(mainLocale.TableCode).GetString(rawStringResources[stringIndex].ToArray());
                 }
 
                 // Here the value bytes are the name itself, decoded with the code page of the main
@@ -390,15 +389,15 @@ namespace CommonMxCommunication
             // Order matters: header 0x00 decides first (bit 0x04 gives ReadWrite, bit 0x02
             // ReadOnly), then a write-only property, then header 0x03, then bit 0x01 of header
             // 0x0C; only that last bit set yields ReadOnly, otherwise Disabled.
-            var multilingual = modifArray.FirstOrDefault(mod => mod.Header == 0x00);
-            if (multilingual.Value != null)
+            var access = modifArray.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.Access);
+            if (access.Value != null)
             {
-                if ((multilingual.Value[0] & 0x04) == 0x04)
+                if ((access.Value[0] & 0x04) == 0x04)
                 {
                     return AccessRights.ReadWrite;
                 }
 
-                if ((multilingual.Value[0] & 0x02) != 0x00)
+                if ((access.Value[0] & 0x02) != 0x00)
                 {
                     return AccessRights.ReadOnly;
                 }
@@ -409,13 +408,13 @@ namespace CommonMxCommunication
                 return AccessRights.ReadOnly;
             }
 
-            var encoding = modifArray.FirstOrDefault(mod => mod.Header == 0x03);
-            if (encoding.Value == null)
+            var initData = modifArray.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.InitData);
+            if (initData.Value == null)
             {
                 return AccessRights.ReadOnly;
             }
 
-            var readOnly = modifArray.FirstOrDefault(mod => mod.Header == 0x0C);
+            var readOnly = modifArray.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.ReadOnly);
             if (readOnly.Value == null)
             {
                 return AccessRights.Disabled;
@@ -429,10 +428,10 @@ namespace CommonMxCommunication
         {
             // Catalogues are ReadWrite only when header 0x00 has bit 0x04; everything else,
             // including a missing modificator, is Disabled.
-            var multilingual = modificators.FirstOrDefault(mod => mod.Header == 0x00);
-            if (multilingual.Value != null)
+            var access = modificators.FirstOrDefault(mod => mod.Header == (byte)ModificatorHeader.Access);
+            if (access.Value != null)
             {
-                if ((multilingual.Value[0] & 0x04) == 0x04)
+                if ((access.Value[0] & 0x04) == 0x04)
                 {
                     return AccessRights.ReadWrite;
                 }

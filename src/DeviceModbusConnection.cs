@@ -25,7 +25,7 @@ using System.Threading.Tasks;
 using Services = Configurer.CommonObjects.Services;
 using Strategies = CommonMxCommunication.Strategies;
 using System.Diagnostics;
-using BraType = Jalmenex.Configurer.Brand.Properties;
+using BrandProperties = Jalmenex.Configurer.Brand.Properties;
 using CommonMxCommunication.Properties;
 using System.IO;
 
@@ -162,7 +162,7 @@ namespace CommonMxCommunication
             {
                 JalmenexLogging.LogErrorException(thisType, nameof(ReadConfigurationAsync), ex.Message, ex);
                 additionalStatuses.Add(new AdditionalStatus(ErrorLevel.Fail,
-                    $"{string.Format(Resources.ConfigurationProtocol_AdditionalInfoProtocolVersionNotSupported, BraType.Resources.AppTitleMessage)}"));
+                    string.Format(Resources.ConfigurationProtocol_AdditionalInfoProtocolVersionNotSupported, BrandProperties.Resources.AppTitleMessage)));
                 if (!string.IsNullOrEmpty(ex.AdditionalMessage))
                     JalmenexLogging.LogErrorMessage(thisType, nameof(ReadConfigurationAsync), string.Empty, ex.AdditionalMessage);
             }
@@ -244,8 +244,8 @@ namespace CommonMxCommunication
 
         private static void AddAvailableServices(string protocolVersion, MxProtocolDevice mxDevice, MxDeviceCommunication communication, List<AdditionalStatus> additionalStatuses)
         {
-            var deviceFunctionAnalist = AnalystsFactory.GetDeviceFunctionAnalyst(protocolVersion);
-            deviceFunctionAnalist.ServiceAnalysys(mxDevice, communication, additionalStatuses);
+            var deviceFunctionAnalyst = AnalystsFactory.GetDeviceFunctionAnalyst(protocolVersion);
+            deviceFunctionAnalyst.ServiceAnalysys(mxDevice, communication, additionalStatuses);
         }
 
         /// <summary>
@@ -273,7 +273,7 @@ namespace CommonMxCommunication
 
             if (!isParametersRead)
                 additionalStatuses.Add(new AdditionalStatus(ErrorLevel.Warning,
-                    $"{string.Format(Resources.ConfigurationProtocol_AdditionalInfoNoEeprom, BraType.Resources.AppTitleMessage)}"));
+                    string.Format(Resources.ConfigurationProtocol_AdditionalInfoNoEeprom, BrandProperties.Resources.AppTitleMessage)));
         }
     }
 }

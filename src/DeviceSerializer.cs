@@ -70,7 +70,7 @@ namespace CommonMxCommunication
         private static bool CheckFileCrc(byte[] plainDeviceProgram)
         {
             var crc = CrcGenerator.Compute(0xEDB88320, uint.MaxValue, plainDeviceProgram.Skip(0x00C).ToArray());
-            var crcFromPlainDeviceProgram = BitConverter.ToUInt32(plainDeviceProgram.Skip(0x008).Take(0x004).ToArray(), 0); 
+            var crcFromPlainDeviceProgram = BitConverter.ToUInt32(plainDeviceProgram.Skip(0x008).Take(ProtocolDefaultValues.UintSize).ToArray(), 0); 
 
             return crcFromPlainDeviceProgram == crc;
         }

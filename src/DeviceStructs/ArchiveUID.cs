@@ -2,12 +2,10 @@ namespace CommonMxCommunication.DeviceStructs
 {
     /// <summary>
     /// Параметры командного интерфейса об архиве
+    /// Command interface identifiers for archive settings. The values must match the device.
     /// </summary>
     internal static class ArchiveUID
     {
-        /// <summary>
-        /// Command interface identifiers for archive settings. The values must match the device.
-        /// </summary>
         public const int ArchivingPeriod = 160;
         public const int FilesAmount = 161;
         public const int Volume = 162;

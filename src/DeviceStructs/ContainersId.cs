@@ -2,12 +2,10 @@ namespace CommonMxCommunication.DeviceStructs
 {
     /// <summary>
     /// Программные идентификаторы контейнеров прибора
+    /// Program identifiers of device containers. The values must match the device protocol.
     /// </summary>
     internal static class ContainersId
     {
-        /// <summary>
-        /// Program identifiers of device containers. The values must match the device protocol.
-        /// </summary>
         public const int Time = 0x001E;
         public const int Status = 0x001F;
         public const int Archive = 0x0020;

@@ -2,13 +2,11 @@ namespace CommonMxCommunication.DeviceStructs
 {
     /// <summary>
     /// Идентификаторы параметров конфигурирования сетевых настроек
+    /// Parameter identifiers used by the device. Current values are read-only state, and the
+    /// Set values are written.
     /// </summary>
     internal static class NetworkSettingsUID
     {
-        /// <summary>
-        /// Parameter identifiers used by the device. Current values are read-only state, and the
-        /// Set values are written.
-        /// </summary>
         public const int CurrentIPAddress = 1073;
         public const int CurrentSubnetMask = 1074;
         public const int CurrentGatewayIPAddress = 1075;

@@ -84,13 +84,13 @@ namespace CommonMxCommunication.DeviceStructs
         {
             get
             {
-                var name = Modificators.FirstOrDefault(mod => NodeModificator.IsDynamicSize(mod.Header));
-                if (name.Value == null)
+                var nameModificator = Modificators.FirstOrDefault(mod => NodeModificator.IsDynamicSize(mod.Header));
+                if (nameModificator.Value == null)
                     return UID.ToString();
 
                 var language = SupportedLanguages.LanguageToModificator.Values
-                    .FirstOrDefault(lang => lang.Modificator == (name.Header & 0x0F));
-                return Encoding.GetEncoding(language?.TableCode ?? 1251).GetString(name.Value).TrimEnd('\0');
+                    .FirstOrDefault(lang => lang.Modificator == (nameModificator.Header & 0x0F));
+                return Encoding.GetEncoding(language?.TableCode ?? 1251).GetString(nameModificator.Value).TrimEnd('\0');
             }
         }
 

@@ -2,13 +2,11 @@ namespace CommonMxCommunication.DeviceStructs
 {
     /// <summary>
     /// Идентификаторы параметров конфигурирования настроек UART
+    /// UART parameter identifiers. The values must match the device, and the numbering is not
+    /// contiguous.
     /// </summary>
     internal static class UARTSettingsUID
     {
-        /// <summary>
-        /// UART parameter identifiers. The values must match the device, and the numbering is not
-        /// contiguous.
-        /// </summary>
         public const int DeviceId = 3591;
         public const int BitRate = 111;
         public const int DataBits = 2746;

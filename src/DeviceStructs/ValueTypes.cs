@@ -2,13 +2,11 @@ namespace CommonMxCommunication.DeviceStructs
 {
     /// <summary>
     /// Представляет типы значений
+    /// Numeric codes must match the device's type codes. For Enum, the value length is given in
+    /// bits.
     /// </summary>
     public enum ValueTypes
     {
-        /// <summary>
-        /// Numeric codes must match the device's type codes. For Enum, the value length is given in
-        /// bits.
-        /// </summary>
         Float = 0x00,
 
         FixPointFloat = 0x01,

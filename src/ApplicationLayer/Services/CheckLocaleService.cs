@@ -45,9 +45,9 @@ namespace CommonMxCommunication.ApplicationLayer.Services
             // failure branch.
             if (groups.Length == 1)
             {
-                int mainDevLocal = SupportedLanguages.GetMainDevLocale(mainLocales);
+                int mainDevLocale = SupportedLanguages.GetMainDevLocale(mainLocales);
                 string languageName =
-                    SupportedLanguages.LanguageToModificator.FirstOrDefault(m => m.Value.Modificator == mainDevLocal)
+                    SupportedLanguages.LanguageToModificator.FirstOrDefault(m => m.Value.Modificator == mainDevLocale)
                                       .Key;
                 // A differing language only adds a warning. The resource key is built from the
                 // upper-cased language name.
@@ -75,8 +75,7 @@ namespace CommonMxCommunication.ApplicationLayer.Services
             additionalStatuses.Add(new AdditionalStatus(ErrorLevel.Warning,
                                                         Properties.Resources
                                                                   .ConfigurationProtocol_AdditionalInfoGetDevParameterLocaleFail));
-            const string location = "CheckLocales";
-            JalmenexLogging.LogErrorException(GetType(), location, paramNames,
+            JalmenexLogging.LogErrorException(GetType(), nameof(CheckLocales), paramNames,
                                           Properties.Resources
                                                     .ConfigurationProtocol_AdditionalInfoGetDevLocaleFail,
                                           new Exception(

@@ -1,10 +1,10 @@
 namespace CommonMxCommunication.DeviceStructs.Sniffer
 {
+    /// <summary>
+    /// Function codes are even values, 0x64 to 0x70 in steps of 2. They must match the device.
+    /// </summary>
     public enum SnifferFunctionCodes
     {
-        /// <summary>
-        /// Function codes are even values, 0x64 to 0x70 in steps of 2. They must match the device.
-        /// </summary>
         HeartBeat = 0x64,                   // Heart beat (request and response) data-block
         Reserved = 0x66,                    // Reserved data-block
         InitialRequestFromSource = 0x68,    // Initial request from a source data-block

@@ -81,15 +81,15 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
             foreach (var directory in Directory.GetDirectories(catalog))
             {
                 if (!Directory.EnumerateDirectories(directory).Any()) continue;
-                foreach (var direction in Directory.EnumerateDirectories(directory))
-                    deviceConfigurations.AddRange(Directory.GetFiles(direction)
+                foreach (var versionDirectory in Directory.EnumerateDirectories(directory))
+                    deviceConfigurations.AddRange(Directory.GetFiles(versionDirectory)
                         .Select(fileName => DiscoverDeviceConfigurationByConfigFile(directory, fileName, group))
                         .Where(deviceConfiguration => deviceConfiguration != null));
             }
             return deviceConfigurations;
         }
 
-        private IDeviceConfiguration DiscoverDeviceConfigurationByConfigFile(string catalog, string fileName, string group)
+        private IDeviceConfiguration DiscoverDeviceConfigurationByConfigFile(string deviceDirectory, string fileName, string group)
         {
             // The match is case-sensitive and has no leading dot, so any name ending in these
             // letters passes.
@@ -99,7 +99,7 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
             {
                 // A file that fails to parse is logged and skipped, so one bad file does not stop
                 // discovery.
-                return CreateFileDeviceConfigurationByConfigFile(catalog, fileName, group);
+                return CreateFileDeviceConfigurationByConfigFile(deviceDirectory, fileName, group);
             }
             catch (Exception ex)
             {
@@ -110,14 +110,14 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
             }
         }
 
-        private static FileDeviceConfiguration CreateFileDeviceConfigurationByConfigFile(string catalog, string fileName,
+        private static FileDeviceConfiguration CreateFileDeviceConfigurationByConfigFile(string deviceDirectory, string fileName,
             string group)
         {
             ReadMetaData(fileName, out Guid uniqueId, out string name, out string version, out string targetFilePath,
                 out string hash);
             // The last backslash-separated segment of the device directory path is used as the
             // sub-catalog.
-            var subCatalog = catalog.Split(Path.DirectorySeparatorChar).Last();
+            var subCatalog = deviceDirectory.Split(Path.DirectorySeparatorChar).Last();
             // The Path attribute is resolved relative to the config file's own directory.
             var fullFilePath = Path.Combine(Path.GetDirectoryName(fileName), targetFilePath);
             return new FileDeviceConfiguration(uniqueId, subCatalog, name, group, version, hash, fullFilePath);
@@ -194,21 +194,21 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
                     continue;
                 // Only the last version directory in version order is used, so "10" is picked over
                 // "9".
-                var newestDirection = Directory.GetDirectories(directory).OrderBy(dir => dir, VersionNameComparer.Instance).Last();
-                deviceConfigurations.AddRange(Directory.GetFiles(newestDirection)
+                var newestVersionDirectory = Directory.GetDirectories(directory).OrderBy(dir => dir, VersionNameComparer.Instance).Last();
+                deviceConfigurations.AddRange(Directory.GetFiles(newestVersionDirectory)
                     .Select(fileName => DiscoverDeviceConfigurationByFirmwareFile(directory, fileName, group))
                     .Where(deviceConfiguration => deviceConfiguration != null));
             }
             return deviceConfigurations;
         }
 
-        private IDeviceConfiguration DiscoverDeviceConfigurationByFirmwareFile(string catalog, string fileName, string group)
+        private IDeviceConfiguration DiscoverDeviceConfigurationByFirmwareFile(string deviceDirectory, string fileName, string group)
         {
             if (!fileName.EndsWith(FirmwareFileExtension))
                 return null;
             try
             {
-                return CreateFileDeviceConfigurationByFirmwareFile(catalog, fileName, group);
+                return CreateFileDeviceConfigurationByFirmwareFile(deviceDirectory, fileName, group);
             }
             catch (Exception ex)
             {
@@ -219,10 +219,10 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
             }
         }
 
-        private static FileDeviceConfiguration CreateFileDeviceConfigurationByFirmwareFile(string catalog, string fileName,
+        private static FileDeviceConfiguration CreateFileDeviceConfigurationByFirmwareFile(string deviceDirectory, string fileName,
             string group)
         {
-            var subCatalog = catalog.Split(Path.DirectorySeparatorChar).Last();
+            var subCatalog = deviceDirectory.Split(Path.DirectorySeparatorChar).Last();
             var name = subCatalog;
             var version = "";
             var fullFilePath = fileName;

@@ -20,14 +20,14 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
         /// Converted to chars so that a BOM emitted at the start of output lines can be trimmed
         /// before parsing numbers.
         /// </summary>
-        private static readonly char[] PreambuleChars = LoaderEncoding.GetChars(LoaderEncoding.GetPreamble());
+        private static readonly char[] PreambleChars = LoaderEncoding.GetChars(LoaderEncoding.GetPreamble());
 
         private ICommunicationSettings _settings;
         private CancellationTokenSource _tokenSource;
         private int MaxValue { get; set; } = 100;
         private IProgress<int> _progress;
         private double Step { get; set; } = 1;
-        private int Delta { get; set; }
+        private int StartValue { get; set; }
         private bool IsInitialState { get; set; }
         
         private const string SilentAttribute = "/silent";
@@ -85,16 +85,16 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
         }
 
         /// <summary>
-        /// Polls every 100 ms until the serial port is free or the interval in milliseconds passes.
+        /// Polls every 100 ms until the serial port is free or the timeout in milliseconds passes.
         /// On timeout it proceeds anyway.
         /// </summary>
-        private static void CommunicationPortAwaiter(string name, int interval)
+        private static void CommunicationPortAwaiter(string name, int timeoutMilliseconds)
         {
             var start = DateTime.Now;
             while(CommunicationManager.CommunicationPool.IsBusySerialPortConnection(name))
             {
                 Thread.Sleep(100);
-                if ((DateTime.Now - start).TotalMilliseconds > interval)
+                if ((DateTime.Now - start).TotalMilliseconds > timeoutMilliseconds)
                     return;
             }
         }
@@ -178,23 +178,23 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
                 {
                     // The max-value line resets the baseline, so the next progress line is taken
                     // as the starting value.
-                    MaxValue = int.Parse(e.Data.Substring(e.Data.IndexOf("=", StringComparison.Ordinal) + 1).Trim(PreambuleChars));
+                    MaxValue = int.Parse(e.Data.Substring(e.Data.IndexOf("=", StringComparison.Ordinal) + 1).Trim(PreambleChars));
                     IsInitialState = true;
                 }
                 if (e?.Data != null && e.Data.StartsWith(ProgressString))
                 {
                     if (IsInitialState)
                     {
-                        Delta = int.Parse(e.Data.Substring(e.Data.IndexOf("=", StringComparison.Ordinal) + 1)
-                            .Trim(PreambuleChars));
+                        StartValue = int.Parse(e.Data.Substring(e.Data.IndexOf("=", StringComparison.Ordinal) + 1)
+                            .Trim(PreambleChars));
                         // Scales the remaining range to 0-100. For example, max 500 with first
                         // value 100 gives step 4, so the value 300 reports (300-100)/4 = 50. If
                         // the first value equals max, step is 0 and the conversion throws, which
                         // is then logged.
-                        Step = (MaxValue - Delta) / 100.0;
+                        Step = (MaxValue - StartValue) / 100.0;
                         IsInitialState = false;
                     }
-                    _progress?.Report(Convert.ToInt32(Math.Round((int.Parse(e.Data.Substring(e.Data.IndexOf("=", StringComparison.Ordinal) + 1).Trim(PreambuleChars)) - Delta) / Step)));
+                    _progress?.Report(Convert.ToInt32(Math.Round((int.Parse(e.Data.Substring(e.Data.IndexOf("=", StringComparison.Ordinal) + 1).Trim(PreambleChars)) - StartValue) / Step)));
                 }
             }
             catch (Exception ex)
@@ -207,7 +207,7 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
         private void ProcessOnErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
             // Any non-blank stderr line, BOM aside, cancels the run and marks it failed.
-            if (string.IsNullOrWhiteSpace(e?.Data?.Trim(PreambuleChars))) return;
+            if (string.IsNullOrWhiteSpace(e?.Data?.Trim(PreambleChars))) return;
             _tokenSource.Cancel();
             JalmenexLogging.LogErrorMessage(typeof(FirmwareLoaderService), nameof(UpdateFirmware), string.Empty, e.Data);
         }

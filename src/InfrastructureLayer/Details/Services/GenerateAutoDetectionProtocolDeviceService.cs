@@ -34,9 +34,8 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
         public async Task<MxProtocolDevice> GenerateDeviceAsync(string deviceName, string deviceProtocolVer, string password, List<AdditionalStatus> additionalStatuses, CancellationToken cancellationToken)
         {
             // The default program is tried only when reading the current one returned null.
-            var device = await GenerateFromCurrentPrgFileAsync(deviceName, deviceProtocolVer, password, additionalStatuses, cancellationToken)
-                       ?? await GenerateFromDefaultPrgFileAsync(deviceName, deviceProtocolVer, password, additionalStatuses, cancellationToken);
-            return device;
+            return await GenerateFromCurrentPrgFileAsync(deviceName, deviceProtocolVer, password, additionalStatuses, cancellationToken)
+                 ?? await GenerateFromDefaultPrgFileAsync(deviceName, deviceProtocolVer, password, additionalStatuses, cancellationToken);
         }
 
         private async Task<MxProtocolDevice> GenerateFromCurrentPrgFileAsync(string deviceName, string deviceProtocolVer, string password, List<AdditionalStatus> additionalStatuses, CancellationToken cancellationToken)

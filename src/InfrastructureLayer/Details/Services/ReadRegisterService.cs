@@ -12,7 +12,7 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
         /// <summary>
         /// Windows code page 1251 is used for decoding register text.
         /// </summary>
-        private const int CurrentEncoding = 1251;
+        private const int CodePage = 1251;
         private readonly IModbusMaster _modbusMaster;
         private readonly byte _slaveAddress;
 
@@ -32,7 +32,7 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
                 .SelectMany(register => BitConverter.GetBytes(register))
                 .Where(value => value != 0)
                 .ToArray();
-            return Encoding.GetEncoding(CurrentEncoding).GetString(bytes).TrimEnd();
+            return Encoding.GetEncoding(CodePage).GetString(bytes).TrimEnd();
         }
     }
 }

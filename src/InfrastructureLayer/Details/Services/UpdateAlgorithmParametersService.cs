@@ -27,8 +27,8 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
         {
             // Every parameter's CommunicationParameters must be a ParameterCommunication,
             // otherwise the cast throws. A missing parameter clears the value to empty.
-            var algorithmName = allDeviceParameters.FirstOrDefault(parameter => ((ParameterCommunication)parameter.CommunicationParameters).Index == AlgorithmNameParameterUid);
-            communication.AlgorithmName = algorithmName != null ? algorithmName.Value.ToString() : string.Empty;
+            var algorithmNameParameter = allDeviceParameters.FirstOrDefault(parameter => ((ParameterCommunication)parameter.CommunicationParameters).Index == AlgorithmNameParameterUid);
+            communication.AlgorithmName = algorithmNameParameter != null ? algorithmNameParameter.Value.ToString() : string.Empty;
         }
         
         private static void UpdateAlgorithmGroupParameterValue(MxDeviceCommunication communication, IEnumerable<Parameter> allDeviceParameters)
@@ -49,11 +49,11 @@ namespace CommonMxCommunication.InfrastructureLayer.Details.Services
         
         private static void UpdateAlgorithmVersionParameterValue(MxDeviceCommunication communication, IEnumerable<Parameter> allDeviceParameters)
         {
-            var algorithmNumberParameter = allDeviceParameters.FirstOrDefault(parameter => ((ParameterCommunication)parameter.CommunicationParameters).Index == AlgorithmVersionParameterUid);
+            var algorithmVersionParameter = allDeviceParameters.FirstOrDefault(parameter => ((ParameterCommunication)parameter.CommunicationParameters).Index == AlgorithmVersionParameterUid);
             // Unlike the other fields, a missing version parameter keeps any existing version and
             // only replaces a null with an empty string.
-            if (algorithmNumberParameter != null)
-                communication.Version = algorithmNumberParameter.Value.ToString();
+            if (algorithmVersionParameter != null)
+                communication.Version = algorithmVersionParameter.Value.ToString();
             else if (communication.Version == null)
                 communication.Version = string.Empty;
         }
